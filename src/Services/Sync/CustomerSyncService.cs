@@ -1,7 +1,5 @@
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
-using DravaRo.Client.Extensions;
-using DravaRo.Client.Models.Http;
 using DravaRo.Client.Models.Local;
 using DravaRo.Client.Models.Responses;
 using DravaRo.Client.Persistance;

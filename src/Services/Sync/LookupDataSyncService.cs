@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using DravaRo.Client.Models.Http;
 using DravaRo.Client.Models.Local;
 using DravaRo.Client.Models.Responses;
 using DravaRo.Client.Persistance;

@@ -48,7 +48,7 @@ namespace DravaRo.Client.Services.Sync
         {
             // The tables are created in parallel; CreateTableAsync leaves an existing table in
             // place, so calling this again on an existing database keeps its data.
-            await Task.WhenAll(new List<Task<CreateTablesResult>>()
+            await Task.WhenAll(new List<Task<CreateTableResult>>()
             {
                 connection.CreateTableAsync<LocalCustomer>(),
                 connection.CreateTableAsync<LocalCustomerExtendedDataComponent>(),

@@ -37,7 +37,7 @@ namespace DravaRo.Client.Services.Sync
             var request = new HttpRequestMessage(HttpMethod.Get, new Uri(requestUri, UriKind.Absolute));
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-            return await SendAuthenticatedRequestAsync<SalesStructureDataResponse>(request, authToken);
+            return await SendAuthenticatedRequestAsync<SalesStructureDataResponse>(request, authToken, null);
         }
 
         /*************************************

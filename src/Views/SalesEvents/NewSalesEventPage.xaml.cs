@@ -88,12 +88,12 @@ namespace DravaRo.Client.Views.SalesEvents
                 {
                     if (asignee.Selected)
                     {
-                        vm.SelectedAssignees.Add(asignee.ID);
+                        vm.SelectedAssignees.Add((int)asignee.ID);
                         // Each run appends a fresh entry per selected switch without clearing this
                         // list first, so selecting and returning twice adds the same user again.
                         vm.NewSalesEvent.ExchangeAppointmentAssigneeList.Add(new SalesEventAssignee
                         {
-                            UserID = asignee.ID
+                            UserID = (int)asignee.ID
                         });
                     }
                 }

@@ -1,0 +1,10 @@
+namespace DravaRo.Client.Models.Local
+{
+    public enum LookupDataType
+    {
+        State,
+        CustomerType,
+        CollisionShopType,
+        CommercialShopType
+    }
+}

@@ -1,0 +1,12 @@
+namespace DravaRo.Client.Models.Local
+{
+    public enum SyncableItemType
+    {
+        AppResources,
+        SalesStructure,
+        LookupData,
+        Customers,
+        CustomersContacts,
+        SalesEvents
+    }
+}

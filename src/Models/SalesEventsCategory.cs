@@ -1,0 +1,9 @@
+namespace DravaRo.Client.Models
+{
+    public enum SalesEventsCategory
+    {
+        Collison,
+        Commercial,
+        Prospective
+    }
+}

@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace DravaRo.Client.Services
+{
+    public interface ISalesStructureService
+    {
+        Task SetDefaultSalesStructureAsync(int defaultTerritoryId);
+        Task<bool> CheckIfUserCouldAddCommercialSalesEventsAsync();
+    }
+}

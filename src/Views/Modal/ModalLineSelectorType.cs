@@ -1,0 +1,9 @@
+namespace DravaRo.Client.Views.Modal
+{
+    public enum ModalLineSelectorType
+    {
+        Manufacturer,
+        Brand,
+        Line
+    }
+}
