@@ -9,6 +9,7 @@ using System.Diagnostics.Tracing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Security.Cryptography;
 using System.Text;
@@ -35,6 +36,7 @@ namespace DravaRo.Host
 		static List<Page> shown = new List<Page>();
 		static readonly List<DateTime> timers = new List<DateTime>();
 		static readonly object subscriber = new object();
+		static readonly ConditionalWeakTable<ScrollView, object> scrolls = new ConditionalWeakTable<ScrollView, object>();
 
 		/// <summary>Open alerts and action sheets, the last one on top.</summary>
 		public static readonly List<Dialog> Dialogs = new List<Dialog>();
@@ -69,11 +71,19 @@ namespace DravaRo.Host
 			});
 		}
 
-		/// <summary>Makes the application current as a phone head does: its modal stack on this platform, then start.</summary>
+		/// <summary>
+		/// Makes the application current as a phone head does: its modal stack on this platform, then start. An
+		/// application already running ends first, as when its process is closed: its pages leave the screen and
+		/// it goes to sleep.
+		/// </summary>
 		public static void StartApplication(Func<Application> create)
 		{
 			Run(() =>
 			{
+				foreach (var page in Enumerable.Reverse(shown))
+					page.SendDisappearing();
+				Application.Current?.SendSleep();
+				Dialogs.Clear();
 				var app = create();
 				Application.Current = app;
 				app.NavigationProxy.Inner = modals = new Modals();
@@ -119,12 +129,13 @@ namespace DravaRo.Host
 				return;
 			}
 			ExceptionDispatchInfo error = null;
+			int poolBaseline = PoolBusy();
 			loop.Post(_ =>
 			{
 				try { action(); }
 				catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
 			}, null);
-			WaitIdle();
+			WaitIdle(poolBaseline);
 			error?.Throw();
 		}
 
@@ -136,32 +147,38 @@ namespace DravaRo.Host
 		}
 
 		/// <summary>
-		/// Waits until the app is idle: the main loop empty, no timer due within half a second, no HTTP request in
-		/// flight, no thread-pool work (database calls), and no async void method of the app still running (unless
-		/// it waits on an open dialog) - all of it for 100 ms in a row. A method that stays unfinished with
-		/// everything else quiet counts as waiting after 3 s.
+		/// Waits until the app is idle: the main loop empty, no timer due within half a second and no HTTP request in
+		/// flight, and also no more thread-pool work than when the wait began (database calls) and no async void
+		/// method of the app still running (unless it waits on an open dialog) - all of it for 100 ms in a row.
+		/// Work of the second kind that goes on for 3 s with the first kind quiet counts as waiting, not working.
 		/// </summary>
-		public static void WaitIdle()
+		public static void WaitIdle() => WaitIdle(PoolBusy());
+
+		static void WaitIdle(int poolBaseline)
 		{
-			DateTime quietSince = DateTime.UtcNow, settledSince = DateTime.UtcNow;
-			int self = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
+			DateTime quietSince = DateTime.UtcNow, idleSince = quietSince;
 			while (true)
 			{
 				Thread.Sleep(10);
 				var now = DateTime.UtcNow;
-				ThreadPool.GetAvailableThreads(out int free, out _);
-				ThreadPool.GetMaxThreads(out int max, out _);
 				bool timerDue;
 				lock (timers)
 					timerDue = timers.Any(t => t < now.AddMilliseconds(500));
-				bool settled = loop.Pending == 0 && !timerDue && HttpWatch.Active == 0 && max - free <= self && ThreadPool.PendingWorkItemCount == 0;
-				if (!settled)
-					settledSince = now;
-				if (!settled || (loop.Operations > 0 && Dialogs.Count == 0 && now - settledSince < TimeSpan.FromSeconds(3)))
-					quietSince = now;
-				if (now - quietSince >= TimeSpan.FromMilliseconds(100))
+				bool working = PoolBusy() > poolBaseline || ThreadPool.PendingWorkItemCount > 0 || (loop.Operations > 0 && Dialogs.Count == 0);
+				if (loop.Pending > 0 || timerDue || HttpWatch.Active > 0)
+					quietSince = idleSince = now;
+				else if (working && now - quietSince < TimeSpan.FromSeconds(3))
+					idleSince = now;
+				if (now - idleSince >= TimeSpan.FromMilliseconds(100))
 					return;
 			}
+		}
+
+		static int PoolBusy()
+		{
+			ThreadPool.GetAvailableThreads(out int free, out _);
+			ThreadPool.GetMaxThreads(out int max, out _);
+			return max - free;
 		}
 
 		/// <summary>
@@ -213,7 +230,7 @@ namespace DravaRo.Host
 		/// <summary>A scroll view's renderer scrolls when asked and reports it done.</summary>
 		static void Attach(Element element)
 		{
-			if (element is ScrollView scroll)
+			if (element is ScrollView scroll && scrolls.TryAdd(scroll, null))
 				scroll.ScrollToRequested += (s, e) => ((IScrollViewController)scroll).SendScrollFinished();
 			foreach (var child in ((IElementController)element).LogicalChildren)
 				Attach(child);

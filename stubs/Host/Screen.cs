@@ -89,6 +89,7 @@ namespace DravaRo.Host
 			public ScreenException(string message) : base(message) { }
 		}
 
+		/// <summary>An element by its number on the last screen printed, or (tap) by its text on the screen now.</summary>
 		static Item Find(string key, bool numberOnly = false)
 		{
 			if (int.TryParse(key, out int n))
@@ -99,6 +100,7 @@ namespace DravaRo.Host
 			}
 			if (numberOnly)
 				throw new ScreenException("give the element's number");
+			Show();
 			var tappable = items.Where(i => i.Tap != null && (i.InDialog || HostPlatform.Dialogs.Count == 0)).ToList();
 			return tappable.FirstOrDefault(i => string.Equals(i.Name, key, StringComparison.OrdinalIgnoreCase))
 				?? tappable.FirstOrDefault(i => i.Name.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0)
