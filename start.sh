@@ -4,9 +4,12 @@
 # Arguments go to the host: [--data FOLDER] [--location LAT,LNG].
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build stubs/Server -v q -nologo >&2
-dotnet build stubs/Host -v q -nologo >&2
 out=$(mktemp)
+trap 'rm -f "$out"' EXIT
+echo "building..." >&2
+for project in stubs/Server stubs/Host; do
+	dotnet build "$project" -v q -nologo >"$out" 2>&1 || { cat "$out" >&2; exit 1; }
+done
 dotnet stubs/Server/bin/Debug/net10.0/Server.dll 0 >"$out" &
 server=$!
 trap 'kill $server 2>/dev/null; rm -f "$out"' EXIT
