@@ -54,6 +54,8 @@ namespace DravaRo.Client.Validations
             set => SetProperty(ref isVisible, value);
         }
 
+        public bool IsHidden => !IsVisible;
+
         public bool Validate()
         {
             Errors = Validations.Where(rule => !rule.Check(Value)).Select(rule => rule.ValidationMessage).ToList();
