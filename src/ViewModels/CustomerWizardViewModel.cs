@@ -9,7 +9,6 @@ using DravaRo.Client.Validations;
 using DravaRo.Client.Validations.Rules;
 using DravaRo.Client.Services;
 using DravaRo.Client.UI;
-using DravaRo.Client.Events;
 using System.ComponentModel;
 using DravaRo.Client.UI.Controls;
 using DravaRo.Client.UI.Localization;
@@ -22,7 +21,6 @@ using DravaRo.Client.ViewModels.CustomerWizard;
 using DravaRo.Client.Models.Responses.CustomerWizard;
 using System.Net.Http;
 using Newtonsoft.Json;
-using DravaRo.Client.Methods;
 
 namespace DravaRo.Client.ViewModels
 {

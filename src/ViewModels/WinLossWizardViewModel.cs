@@ -1,9 +1,6 @@
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using MvvmHelpers;
-using DravaRo.Client.CustomExceptions;
-using DravaRo.Client.Models.Requests.FollowUpCustomerWizard;
-using DravaRo.Client.Models.Requests.OpportunityCustomerWizard;
 using DravaRo.Client.Models.Requests.WonLossCustomerWizard;
 using DravaRo.Client.Models.Responses.CustomerWizard;
 using DravaRo.Client.Models.UI;
@@ -145,8 +142,8 @@ namespace DravaRo.Client.ViewModels
             set => SetProperty(ref _wonLossDate, value);
         }
 
-        private ExtendedData _extendedData;
-        public ExtendedData ExtendedData
+        private CustomerWizard.ExtendedData _extendedData;
+        public CustomerWizard.ExtendedData ExtendedData
         {
             get => _extendedData;
             set => SetProperty(ref _extendedData, value);
@@ -218,7 +215,7 @@ namespace DravaRo.Client.ViewModels
         /// </summary>
         public async Task<bool> GetData()
         {
-            ExtendedData = new ExtendedData();
+            ExtendedData = new CustomerWizard.ExtendedData();
             data = await _customerWizardService.GetCustomerWinLossWizardData(AuthToken, CustomerID, SelectedSegmentID);
             distributorsData = await _customerWizardService.GetDistributorsByCustomer(AuthToken, CustomerID);
             // A WinLossType of 1 means Win; any other value is treated as Loss.

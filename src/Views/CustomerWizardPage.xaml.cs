@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using DravaRo.Client.UI;
 using DravaRo.Client.UI.Controls.Validatable;
 using DravaRo.Client.UI.Localization;
-using DravaRo.Client.Utilities;
 using DravaRo.Client.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;

@@ -1,5 +1,7 @@
 using System.Linq;
 using DravaRo.Client.ViewModels;
+using DravaRo.Client.UI;
+using DravaRo.Client.UI.Localization;
 using Xamarin.Forms;
 
 namespace DravaRo.Client.Views

@@ -3,8 +3,6 @@ using Xamarin.Forms;
 using DravaRo.Client.Services;
 using DravaRo.Client.UI.Cells;
 using DravaRo.Client.Models.UI;
-using DravaRo.Client.Resx;
-using DravaRo.Client.UI.Constants;
 
 namespace DravaRo.Client.UI.Controls
 {
@@ -61,7 +59,7 @@ namespace DravaRo.Client.UI.Controls
                 // the bindable proeprty for caleed with default value
                 // will subscribe with that model and get PropertyChanged event 
                 // further and PaintTable control will initialize before BingingModel will be set  
-                MessagingCenter.Send(sender, "PaintLinesTableNeedsUpdate");
+                MessagingCenter.Send((Models.UI.PaintLinesTable)sender, "PaintLinesTableNeedsUpdate");
             };
 
             // Messages go by type and name, not by sender, so any model sending this name redraws

@@ -1,5 +1,4 @@
 using MvvmHelpers;
-using DravaRo.Client.ApiService;
 using DravaRo.Client.Helpers;
 using DravaRo.Client.Models.Responses.CustomerWizard;
 using DravaRo.Client.UI;

@@ -1,5 +1,4 @@
 using DravaRo.Client.UI.Localization;
-using DravaRo.Client.UI.Templates;
 using DravaRo.Client.ViewModels;
 using System;
 using System.Linq;
