@@ -32,6 +32,41 @@ namespace DravaRo.Client.ViewModels
 
         PropertyChangedEventHandler onSalesEventPropertyChanged;
 
+        /// <summary>
+        /// Only an open event can be edited. The yes/no pickers list No before Yes, so index 0
+        /// means no.
+        /// </summary>
+        public EditSalesEventsViewModel(INavigation navigation, SalesEvent salesEvent) : base(navigation)
+        {
+            salesEventsSvc = DependencyService.Get<ISalesEventsService>();
+            salesEventCreationSvc = DependencyService.Get<ISalesEventCreationService>();
+            UpdateSalesEventCommand = new Command(async () => await ExecuteUpdateSalesEventCommandAsync());
+
+            SalesEvent = salesEvent;
+            Title = salesEvent.ActivityTypeName;
+            EditableEvent = salesEvent.EventStatus == ((int)SalesEventForAdding.Status.Open).ToString();
+
+            EventStatusTypes = new ObservableRangeCollection<string>();
+            AssigneesSwitches = new ObservableRangeCollection<SwitchItem>();
+            SelectedAssignees = new ObservableRangeCollection<int>();
+            AvailableAssignees = new List<SalesEventAssignee>();
+
+            var yesNo = new[] { LocalResourcesManager.Instance.GetString("No"), LocalResourcesManager.Instance.GetString("Yes") };
+            JobberPresentPickerOptions = new ObservableRangeCollection<string>(yesNo);
+            OutlookSentPickerOptions = new ObservableRangeCollection<string>(yesNo);
+            selectedJobberPresentIndex = salesEvent.JobberPresent == "Yes" ? 1 : 0;
+            selectedOutlookSentIndex = salesEvent.OutlookSentFlag ? 1 : 0;
+
+            shiftPatterns = new List<SalesEventShiftPattern>
+            {
+                new SalesEventShiftPattern(1, "Days"),
+                new SalesEventShiftPattern(2, "Earlies"),
+                new SalesEventShiftPattern(3, "Lates"),
+                new SalesEventShiftPattern(4, "Nights")
+            };
+            AvailableShiftPatterns = new ObservableRangeCollection<string>(shiftPatterns.Select(x => LocalResourcesManager.Instance.GetString("ShiftPattern" + x.Name)));
+        }
+
         public bool IsReady = false; // There's several concurrent events when the Ctor executes, we must ensure that everything is has loaded before we assume the user has modified the data.
 
         public MvvmHelpers.ObservableRangeCollection<string> AvailableShiftPatterns { get; set; }

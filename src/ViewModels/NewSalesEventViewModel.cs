@@ -203,7 +203,7 @@ namespace DravaRo.Client.ViewModels
 		{
 			if (NewSalesEvent.EventEndDateTime <= NewSalesEvent.EventStartDateTime)
 			{
-				string message = NewSalesEvent.EventStatus == EventStatus.New ? "NegativeDurationError" : "ZeroDurationError";
+				string message = NewSalesEvent.EventStatus == SalesEventForAdding.Status.Closed ? "NegativeDurationError" : "ZeroDurationError";
 				ShowLocalizedMessage("Information", message);
 				return false;
 			}

@@ -1,8 +1,6 @@
 using DravaRo.Client.UI;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DravaRo.Client.Helper;
-using DravaRo.Client.Data;
 using DravaRo.Client.Models;
 using MvvmHelpers;
 
