@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using DravaRo.Client.Helpers;
 using DravaRo.Client.Services.Sync;
 using DravaRo.Client.Versioning;
-using DravaRo.Client.ViewModels.Base;
 using DravaRo.Client.Views;
 
 namespace DravaRo.Client.ViewModels

@@ -7,7 +7,6 @@ namespace DravaRo.Client.Views
 	using DravaRo.Client.Helpers;
 	using DravaRo.Client.Views.SalesEvents;
 	using DravaRo.Client.ViewModels;
-	using Splat;
 	using System.Linq;
 	using Xamarin.Forms;
 	using Xamarin.Forms.Xaml;

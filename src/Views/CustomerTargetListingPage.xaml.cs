@@ -1,5 +1,3 @@
-using DravaRo.Global;
-using DravaRo.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System;

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using DravaRo.Client.UI;
 using DravaRo.Client.Models;
 using DravaRo.Client.Services;
-using DravaRo.Base;
 
 namespace DravaRo.Client.Views
 {

@@ -1,10 +1,8 @@
 using System;
 using DravaRo.Client.UI.Cells;
-using DravaRo.Client.Resx;
 using Xamarin.Forms;
 using DravaRo.Client.UI.Controls;
 using DravaRo.Client.Views.Common;
-using DravaRo.Client.UI.Constants;
 using DravaRo.Client.Helpers;
 using DravaRo.Client.Converters;
 using DravaRo.Client.UI.Localization;
