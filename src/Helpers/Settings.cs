@@ -145,6 +145,18 @@ namespace DravaRo.Client.Helpers
             set => AppSettings.AddOrUpdateValue(nameof(ApiEndpoint), value);
         }
 
+        public string ProdApiEndpoint
+        {
+            get => AppSettings.GetValueOrDefault(nameof(ProdApiEndpoint), "https://services.example/RefinishWebAPI");
+            set => AppSettings.AddOrUpdateValue(nameof(ProdApiEndpoint), value);
+        }
+
+        public string TestApiEndpoint
+        {
+            get => AppSettings.GetValueOrDefault(nameof(TestApiEndpoint), "https://stg-services.example/RefinishWebAPI");
+            set => AppSettings.AddOrUpdateValue(nameof(TestApiEndpoint), value);
+        }
+
         public string ApiEnvironment
         {
             get => AppSettings.GetValueOrDefault(nameof(ApiEnvironment), Models.Requests.ApiEnvironment.Prod.ToString().ToUpper());

@@ -179,7 +179,7 @@ namespace DravaRo.Client.ViewModels
 				Pin = Pin
 			};
 
-            Settings.ApiEndpoint = IsTesting ? "https://stg-services.example/RefinishWebAPI" : "https://services.example/RefinishWebAPI";
+            Settings.ApiEndpoint = IsTesting ? Settings.TestApiEndpoint : Settings.ProdApiEndpoint;
 			return await loginSvc.LoginAsync(model);
 		}
 
