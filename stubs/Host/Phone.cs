@@ -1,15 +1,15 @@
 // Stand-in for the phone itself: the platform classes the shared code fetches with DependencyService
-// (database file, app version, GPS switch, culture), the device seams of the package stand-ins (data folder,
-// network, position), the app's start, and the console start with its options.
+// (database file, app version, GPS switch, culture), the device's data folder and position for the package
+// stand-ins, the app's start, and the console start with its options.
 using System;
 using System.Globalization;
 using System.IO;
+using DravaRo.Client;
 using DravaRo.Client.Geolocation;
 using DravaRo.Client.Helpers;
 using DravaRo.Client.Persistance;
 using DravaRo.Client.UI.Localization;
 using DravaRo.Client.Versioning;
-using Plugin.Connectivity;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using Plugin.Settings;
@@ -28,7 +28,7 @@ namespace DravaRo.Host
 		/// Readies the phone: Xamarin.Forms on this platform, the app's data folder (settings, secure storage,
 		/// database), the device position, the platform classes, and the server the app talks to (when given).
 		/// </summary>
-		public static void Init(string folder, string apiUrl, double latitude, double longitude)
+		public static void Init(string folder, string apiUrl, double latitude = 41.8781, double longitude = -87.6298)
 		{
 			StartForms();
 			Directory.CreateDirectory(folder);
@@ -40,13 +40,11 @@ namespace DravaRo.Host
 			DependencyService.Register<IGps, Gps>();
 			DependencyService.Register<ILocalize, Localize>();
 			if (apiUrl != null)
-				Settings.Current.ApiEndpoint = apiUrl;
+				Settings.Current.ApiEndpoint = Settings.Current.ProdApiEndpoint = Settings.Current.TestApiEndpoint = apiUrl;
 		}
 
 		/// <summary>Starts the app as a phone head does: new App(), then start.</summary>
-		public static void StartApp() =>
-			// App joins the build with the pages; until then it is found by name.
-			StartApplication(() => (Application)Activator.CreateInstance(typeof(Settings).Assembly.GetType("DravaRo.Client.App", true)));
+		public static void StartApp() => StartApplication(() => new App());
 
 		sealed class Database : ISQLiteDb
 		{
@@ -79,7 +77,7 @@ namespace DravaRo.Host
 		{
 			var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DravaRo.Client");
 			string api = null;
-			double[] location = { 41.8781, -87.6298 };
+			double[] location = null;
 			for (int i = 0; i < args.Length; i += 2)
 			{
 				var value = i + 1 < args.Length ? args[i + 1] : null;
@@ -95,14 +93,10 @@ namespace DravaRo.Host
 					return 2;
 				}
 			}
-			HostPlatform.Init(folder, api, location[0], location[1]);
-			Screen.DeviceCommands["offline"] = a => HostPlatform.Run(() => CrossConnectivity.Current.SetConnected(false));
-			Screen.DeviceCommands["online"] = a => HostPlatform.Run(() => CrossConnectivity.Current.SetConnected(true));
-			Screen.DeviceCommands["location"] = a => CrossGeolocator.Current.Position = new Position
-			{
-				Latitude = double.Parse(a[0], CultureInfo.InvariantCulture),
-				Longitude = double.Parse(a[1], CultureInfo.InvariantCulture)
-			};
+			if (location == null)
+				HostPlatform.Init(folder, api);
+			else
+				HostPlatform.Init(folder, api, location[0], location[1]);
 			HostPlatform.StartApp();
 			Screen.RunConsole();
 			return 0;

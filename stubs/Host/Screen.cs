@@ -1,10 +1,14 @@
 // Stand-in for the renderers' screen: a plain text picture of the page on top (with its list and table rows
 // made through the page's own templates and cells) and of any open alert, and the commands on stdin that a
-// user's touches and keys become, sent through the same calls a renderer makes.
+// user's touches and keys become, sent through the same calls a renderer makes; and the device's network and
+// position, switched by commands too.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Plugin.Connectivity;
+using Plugin.Geolocator;
+using Plugin.Geolocator.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -22,9 +26,6 @@ namespace DravaRo.Host
 
 		static List<Item> items = new List<Item>();
 		static List<string> lines;
-
-		/// <summary>Commands of the device itself (network, position), by their first word.</summary>
-		public static readonly Dictionary<string, Action<string[]>> DeviceCommands = new Dictionary<string, Action<string[]>>();
 
 		public static void RunConsole()
 		{
@@ -60,6 +61,11 @@ namespace DravaRo.Host
 					case "toggle": Do(Find(words[1], true), i => i.Toggle); break;
 					case "back": HostPlatform.Run(Back); break;
 					case "menu": HostPlatform.Run(Menu); break;
+					case "offline": HostPlatform.Run(() => CrossConnectivity.Current.SetConnected(false)); break;
+					case "online": HostPlatform.Run(() => CrossConnectivity.Current.SetConnected(true)); break;
+					case "location":
+						CrossGeolocator.Current.Position = new Position { Latitude = double.Parse(words[1], CultureInfo.InvariantCulture), Longitude = double.Parse(words[2], CultureInfo.InvariantCulture) };
+						break;
 					case "sleep": HostPlatform.Run(() => Application.Current.SendSleep()); break;
 					case "resume": HostPlatform.Run(() => Application.Current.SendResume()); break;
 					case "show": break;
@@ -67,10 +73,7 @@ namespace DravaRo.Host
 						HostPlatform.Run(() => Application.Current.SendSleep());
 						return null;
 					default:
-						if (!DeviceCommands.TryGetValue(words[0].ToLowerInvariant(), out var device))
-							return "? commands: tap N|TEXT, type N TEXT, pick N ITEM, toggle N, back, menu, " + string.Join(", ", DeviceCommands.Keys) + ", sleep, resume, show, quit";
-						device(words.Skip(1).ToArray());
-						break;
+						return "? commands: tap N|TEXT, type N TEXT, pick N ITEM, toggle N, back, menu, offline, online, location LAT LNG, sleep, resume, show, quit";
 				}
 			}
 			catch (Exception e) when (e is ScreenException || e is FormatException || e is IndexOutOfRangeException)
@@ -149,11 +152,14 @@ namespace DravaRo.Host
 			var page = HostPlatform.TopPage;
 			if (page == null)
 				return "(no page)";
-			lines.Add("== " + (page.Title ?? "") + " ==" + (page.IsBusy ? " (busy)" : ""));
+			lines.Add("== " + (string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title) + " ==" + (page.IsBusy ? " (busy)" : ""));
 			for (Element e = page; e != null; e = e.Parent)
 				if (e is Page p)
 					foreach (var t in p.ToolbarItems)
-						Add("", "toolbar [" + (t.Text ?? t.IconImageSource?.ToString()) + "]" + Off(t.IsEnabled), new Item { Name = t.Text ?? "", Tap = t.IsEnabled ? ((IMenuItemController)t).Activate : (Action)null });
+					{
+						var name = string.IsNullOrEmpty(t.Text) ? (t.IconImageSource as FileImageSource)?.File ?? "" : t.Text;
+						Add("", "toolbar [" + name + "]" + Off(t.IsEnabled), new Item { Name = name, Tap = t.IsEnabled ? ((IMenuItemController)t).Activate : (Action)null });
+					}
 			Walk(((IElementController)page).LogicalChildren, "", null);
 			foreach (var d in HostPlatform.Dialogs)
 			{
@@ -240,7 +246,7 @@ namespace DravaRo.Host
 						break;
 					case Picker picker:
 						var choices = picker.Items.Count <= 10 ? string.Join(" | ", picker.Items) : string.Join(" | ", picker.Items.Take(10)) + " | …";
-						Add(indent, Input("picker", picker.Title) + picker.SelectedItem + off + "   {" + choices + "}", new Item { Name = picker.Title ?? "", Pick = s => picker.SelectedIndex = Choice(picker.Items, s) });
+						Add(indent, Input("picker", picker.Title) + (picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "") + off + "   {" + choices + "}", new Item { Name = picker.Title ?? "", Pick = s => picker.SelectedIndex = Choice(picker.Items, s) });
 						break;
 					case DatePicker date:
 						Add(indent, "date: " + date.Date.ToString("yyyy-MM-dd") + off, new Item { Name = "date", Type = s => date.Date = DateTime.Parse(s, CultureInfo.InvariantCulture) });
