@@ -92,9 +92,11 @@ namespace DravaRo.Host
 			public ScreenException(string message) : base(message) { }
 		}
 
-		/// <summary>An element by its number on the last screen printed, or (tap) by its text on the screen now.</summary>
+		/// <summary>An element of the screen now (as last printed, unless the app changed it since), by its number or
+		/// (tap) by its text.</summary>
 		static Item Find(string key, bool numberOnly = false)
 		{
+			Show();
 			if (int.TryParse(key, out int n))
 			{
 				if (n < 1 || n > items.Count)
@@ -103,7 +105,6 @@ namespace DravaRo.Host
 			}
 			if (numberOnly)
 				throw new ScreenException("give the element's number");
-			Show();
 			var tappable = items.Where(i => i.Tap != null && (i.InDialog || HostPlatform.Dialogs.Count == 0)).ToList();
 			return tappable.FirstOrDefault(i => string.Equals(i.Name, key, StringComparison.OrdinalIgnoreCase))
 				?? tappable.FirstOrDefault(i => i.Name.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0)
