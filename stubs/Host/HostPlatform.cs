@@ -74,7 +74,7 @@ namespace DravaRo.Host
 		/// <summary>
 		/// Makes the application current as a phone head does: its modal stack on this platform, then start. An
 		/// application already running ends first, as when its process is closed: its pages leave the screen and
-		/// it goes to sleep.
+		/// it goes to sleep, its dialogs dismissed.
 		/// </summary>
 		public static void StartApplication(Func<Application> create)
 		{
@@ -83,7 +83,8 @@ namespace DravaRo.Host
 				foreach (var page in Enumerable.Reverse(shown))
 					page.SendDisappearing();
 				Application.Current?.SendSleep();
-				Dialogs.Clear();
+				while (Dialogs.Count > 0)
+					Answer(null);
 				var app = create();
 				Application.Current = app;
 				app.NavigationProxy.Inner = modals = new Modals();
