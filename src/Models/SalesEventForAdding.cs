@@ -198,7 +198,7 @@ namespace DravaRo.Client.Models
         /// <summary>
         /// Calendar multi event assignee
         /// </summary>
-        public List<SalesEventAssignee> ExchangeAppointmentAssigneeList { get; set; }
+        public List<SalesEventAssignee> ExchangeAppointmentAssigneeList { get; set; } = new List<SalesEventAssignee>();
         /// <summary>
         /// Calendar event comments
         /// </summary>
