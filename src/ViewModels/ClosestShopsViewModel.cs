@@ -120,8 +120,8 @@ namespace DravaRo.Client.ViewModels
                         if (isCanada && miles > 5)
                             continue;
                         
-                        // The 5 km limit is strict: a shop at exactly 5000 m is left out.
-                        if (kilometers < 5) // maximum distance 5 km
+                        // Elsewhere the 5 km limit is strict: a shop at exactly 5000 m is left out.
+                        if (isCanada || kilometers < 5) // maximum distance 5 km
                         {
                             var customer = new Customer()
                             {
@@ -146,7 +146,7 @@ namespace DravaRo.Client.ViewModels
                                 ShopValue = localCustomer.AnnualShopSales.ToString(),
                                 NumberOfTechnicians = localCustomer.NumberOfTechnicians.ToString(),
                                 Target = localCustomer.Target,
-                                Distance = Convert.ToSingle(kilometers)
+                                Distance = Convert.ToSingle(isCanada ? miles : kilometers)
                             };
 
                             customers.Add(customer);

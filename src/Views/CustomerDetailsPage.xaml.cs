@@ -108,7 +108,7 @@ namespace DravaRo.Client.Views
 			// Also reached when the form was kept for pending edits, so the page is re-enabled
 			// either way.
 			IsEnabled = true;
-			vm.IsBusy = false;
+			IsBusy = vm.IsBusy = false;
 
 		}
 
@@ -313,8 +313,9 @@ namespace DravaRo.Client.Views
 
             if (vm.SelectableMarketSegments != null)
             {
-                tableOthers.Add(CellFactory.GetLocalizedMultiPickerCell(Navigation, "MarketSegments", "SelectableMarketSegments"));
-                MessagingCenter.Subscribe<MultiPickerCell>(this, "OptionsPicked", OnMarketSegmentsPicked);
+                var marketSegmentsCell = CellFactory.GetLocalizedMultiPickerCell(Navigation, "MarketSegments", "SelectableMarketSegments");
+                tableOthers.Add(marketSegmentsCell);
+                MessagingCenter.Subscribe<MultiPickerCell>(this, "OptionsPicked", OnMarketSegmentsPicked, marketSegmentsCell);
             }
 
             if (vm.Customer.ShowCommercialShopType)
@@ -480,7 +481,7 @@ namespace DravaRo.Client.Views
             // without regard to case.
             var containsCommercialTruckType = vm.SelectableMarketSegments.Items.Where(x => x.Text.IndexOf("CT - HEAVY DUTY TRUCK ::",StringComparison.OrdinalIgnoreCase) != -1).Where(x => x.IsSelected).Any();
 
-            var detailsTableSection = editCustomerForm.Root[1];
+            var detailsTableSection = editCustomerForm.Root[2];
 
             // commercialShopTypesVisible records whether this handler has appended the picker, so
             // it is added once and removed only if it was added.
