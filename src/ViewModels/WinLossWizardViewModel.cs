@@ -483,7 +483,7 @@ namespace DravaRo.Client.ViewModels
 
             if (_tableBrandOnHold != null)
             {
-                var brandToBeEdited = PaintLinesTable.Brands.First(b => b.ID == _tableBrandOnHold.ID);
+                var brandToBeEdited = PaintLinesTable.Brands.FirstOrDefault(b => b.ID == _tableBrandOnHold.ID);
                 var index = PaintLinesTable.Brands.IndexOf(brandToBeEdited);
 
                 if (index != -1)
@@ -664,7 +664,6 @@ namespace DravaRo.Client.ViewModels
                 ManufacturersPicker.Items.Count == 1)
             {
                 ManufacturersPicker.SelectedItem = ManufacturersPicker.Items.First();
-                ManufacturersPicker.SelectedIndex = 1;
             }
 
             // A single record status is always selected, on both forms.
@@ -683,7 +682,6 @@ namespace DravaRo.Client.ViewModels
             if (IsWinForm && brand != null)
             {
                 BrandsPicker.SelectedItem = BrandsPicker.Items.First();
-                BrandsPicker.SelectedIndex = 1;
             }
 
             if (BrandsPicker.SelectedItem == null) return;

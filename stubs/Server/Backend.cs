@@ -516,7 +516,8 @@ public class Backend
         return new { WizardStatus = c.Pending ? "PendingApproval" : "AutoApproved", CustomerId = c.Id };
     }
 
-    /// <summary>A loss for an active customer, a win for any other; the future status follows.</summary>
+    /// <summary>A loss for an active customer, a win for any other; the future status follows. A loss goes to any
+    /// competitor; a win is won from the competitors whose paint the customer has (any competitor if none).</summary>
     object WinLossData(Req q)
     {
         var c = Customer(q.I("SelectedCustomerID"));
@@ -531,7 +532,7 @@ public class Backend
         {
             WinLossType = win ? 1 : 2, WinLossDate = c.WinLosses.Count == 0 ? null : c.WinLosses.Max(w => (DateTime?)w.Date),
             FutureCustomerStatusID = long.Parse((win ? active : competitive).Id), CollisionSegmentTypeID = 1, CommercialSegmentTypeID = 2,
-            WonFromLossToPaintLines = Catalogue(m => m != Drarebex),
+            WonFromLossToPaintLines = Catalogue(m => m != Drarebex && (!win || !brands.Any(x => x.ManufactureID.ToString() != Drarebex) || brands.Any(x => x.ManufactureID.ToString() == m))),
             Segments = db.Applications.Select(a => new { a.ID, a.Name, Selected = c.Applications.Contains(a.ID), Enabled = true }),
             Actions = db.Actions.Select(a => new { a.ID, a.Name, Selected = c.Actions.Contains(a.ID), Enabled = true }),
             ExtendedDataComponents = ExtendedComponents(c),
