@@ -89,8 +89,7 @@ namespace DravaRo.Client.Views
             base.OnDisappearing();
             MessagingCenter.Unsubscribe<DropdownItem>(this, "CollisionTerritorySelected");
             MessagingCenter.Unsubscribe<CustomerWizardViewModel>(this, "CustomerWizardInputUpdated");
-            // The busy flag is set while the page is hidden. OnAppearing does not clear it.
-            vm.IsBusy = true;
+            vm.IsBusy = false;
         }
 
         private void AddSegmentSwitches()
