@@ -114,7 +114,10 @@ namespace DravaRo.Client.ViewModels
 
         void OnCustomerContactUpdated(CustomerContactDetailsViewModel source, CustomerContact contact) 
         {
-            // Single throws unless exactly one listed contact has this ContactId.
+            // Lists of other customers still subscribed (pages left but not yet collected) have no
+            // such contact.
+            if (contact.CustomerId != customerId)
+                return;
             var oldContact = Contacts.Single(x => x.ContactId == contact.ContactId);
             Contacts.Remove(oldContact);
             // The updated contact moves to the end of the list.

@@ -24,7 +24,8 @@ namespace DravaRo.Client.ViewModels
             // Contact must not be null; FullName is read here without a check.
             Title = contact.FullName;
             // Subscribing here with this instance as subscriber keeps the shown details in step
-            // when the contact is saved on the details page; nothing in this class unsubscribes.
+            // when the contact is saved on the details page; views of other contacts, still
+            // subscribed until collected, ignore it.
             MessagingCenter.Subscribe<CustomerContactDetailsViewModel, CustomerContact>(
                 this,
                 "CustomerContactUpdated",
@@ -53,6 +54,8 @@ namespace DravaRo.Client.ViewModels
 
         private void OnCustomerContactUpdated(CustomerContactDetailsViewModel source, CustomerContact contact)
         {
+            if (contact.ContactId != Contact.ContactId)
+                return;
             // Only the name, business phone and email are copied onto the existing Contact object,
             // so any other field changed elsewhere stays as it was here.
             Contact.FirstName = contact.FirstName;
