@@ -195,8 +195,8 @@ namespace DravaRo.Client.ViewModels
 				// Worked example: last sync at 10:00, checked at 11:30 gives 90 minutes, so
 				// nothing happens; at 12:00 it is 120 and the sync runs. The limit applies only
 				// while IsSynced is true, so a first sync, or one after offline support was turned
-				// off, always runs.
-				if ((DateTime.Now - LastSyncLocalTime).TotalMinutes < 120)
+				// off, always runs; so does one after a territory change, which clears the stored time.
+				if ((DateTime.Now - Settings.Current.LastSyncLocalTime).TotalMinutes < 120)
 				{
 					return;
 				}

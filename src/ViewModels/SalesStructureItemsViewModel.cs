@@ -144,9 +144,11 @@ namespace DravaRo.Client.ViewModels
                     // Delete previous data and trigger data syncronization if user selected another territory.
                     if (previousId != item.ItemId && Settings.IsOfflineSupportEnabled)
                     {
-                        // Sync status is reset before the trigger message is sent, so the sync
-                        // that follows starts from scratch for the new territory.
+                        // Sync status and the last sync time are reset before the trigger message
+                        // is sent, so the sync that follows runs now and starts from scratch for
+                        // the new territory.
                         await offlineDataSyncSvc.ResetSyncStatusAsync();
+                        Settings.Current.LastSyncLocalTime = DateTime.MinValue;
                         MessagingCenter.Send<object>(this, "TriggerOfflineDataSync");
                     }
                     break;

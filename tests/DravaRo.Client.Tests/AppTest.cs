@@ -26,6 +26,9 @@ namespace DravaRo.Client.Tests
 			LocalResourcesManager.Instance.ClearResourcesFromMemory();
 			HostPlatform.Init(Path.Combine(Path.GetTempPath(), "dravaro-tests", Guid.NewGuid().ToString("N")), Server.Urls.First());
 			HostPlatform.StartApp();
+			// Pages and view models of earlier tests' apps answer messages (such as a sync trigger) until collected.
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 		}
 
 		public async Task DisposeAsync() => await Server.DisposeAsync();

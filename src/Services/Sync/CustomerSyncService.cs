@@ -5,6 +5,7 @@ using DravaRo.Client.Models.Responses;
 using DravaRo.Client.Persistance;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -35,7 +36,7 @@ namespace DravaRo.Client.Services.Sync
 
             if (lastDownloadDateTime != null)
             {
-                endpoint += $"&ModifiedDate={lastDownloadDateTime.Value.ToString("yyyy/MM/dd")}";
+                endpoint += $"&ModifiedDate={lastDownloadDateTime.Value.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture)}";
             }
 
             var request = new HttpRequestMessage(HttpMethod.Get, new Uri(endpoint, UriKind.Absolute));
@@ -55,7 +56,7 @@ namespace DravaRo.Client.Services.Sync
 
             if (lastDownloadDateTime != null)
             {
-                endpoint += $"&ModifiedDate={lastDownloadDateTime.Value.ToString("yyyy/MM/dd")}";
+                endpoint += $"&ModifiedDate={lastDownloadDateTime.Value.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture)}";
             }
 
             CustomerExtendedDataResponse customerExtendedDataResponse = null;
@@ -359,7 +360,7 @@ namespace DravaRo.Client.Services.Sync
 
             foreach (var component in componentsToAdd)
             {
-                var componentAlreadyStored = existingComponents.Any(x => x.ComponentId == component.Id);
+                var componentAlreadyStored = existingComponents.Any(x => x.ComponentId == component.ComponentId);
 
                 if (!componentAlreadyStored)
                 {
