@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts the app: the backend stand-in (stubs/Server) on a free 127.0.0.1 port, then the phone stand-in
 # (stubs/Host) pointed at it, reading commands from this terminal; the server stops when the app quits.
-# Arguments go to the host: [--data FOLDER] [--location LAT,LNG].
+# Arguments go to the host: [--data FOLDER] [--location LAT,LNG] [--app-version VERSION].
 set -euo pipefail
 cd "$(dirname "$0")"
 out=$(mktemp)

@@ -24,6 +24,9 @@ namespace DravaRo.Host
 		/// <summary>The device's GPS switch (on unless a test turns it off).</summary>
 		public static bool GpsEnabled { get; set; } = true;
 
+		/// <summary>The installed app's version: the app assembly's, unless the start option or a test gives another.</summary>
+		public static string AppVersion { get; set; }
+
 		/// <summary>
 		/// Readies the phone: Xamarin.Forms on this platform, the app's data folder (settings, secure storage,
 		/// database), the device position, the platform classes, and the server the app talks to (when given).
@@ -53,7 +56,7 @@ namespace DravaRo.Host
 
 		sealed class VersionProvider : IAppVersionProvider
 		{
-			public string AppVersion => typeof(Settings).Assembly.GetName().Version.ToString(3);
+			public string AppVersion => HostPlatform.AppVersion ?? typeof(Settings).Assembly.GetName().Version.ToString(3);
 		}
 
 		sealed class Gps : IGps
@@ -71,7 +74,7 @@ namespace DravaRo.Host
 
 	static class Program
 	{
-		const string Usage = "usage: Host [--data FOLDER] [--api URL] [--location LAT,LNG]";
+		const string Usage = "usage: Host [--data FOLDER] [--api URL] [--location LAT,LNG] [--app-version VERSION]";
 
 		static int Main(string[] args)
 		{
@@ -87,6 +90,8 @@ namespace DravaRo.Host
 					api = value;
 				else if (args[i] == "--location" && value != null)
 					location = Array.ConvertAll(value.Split(','), s => double.Parse(s, CultureInfo.InvariantCulture));
+				else if (args[i] == "--app-version" && value != null)
+					HostPlatform.AppVersion = value;
 				else
 				{
 					Console.Error.WriteLine(Usage);

@@ -23,6 +23,7 @@ namespace DravaRo.Client.Tests
 			Server = await Backend.StartAsync(0);
 			CrossConnectivity.Current.SetConnected(true);
 			HostPlatform.GpsEnabled = true;
+			HostPlatform.AppVersion = null;
 			LocalResourcesManager.Instance.ClearResourcesFromMemory();
 			HostPlatform.Init(Path.Combine(Path.GetTempPath(), "dravaro-tests", Guid.NewGuid().ToString("N")), Server.Urls.First());
 			HostPlatform.StartApp();
