@@ -6,6 +6,6 @@ namespace DravaRo.Client.Models
     public static class ApplicationSegment
     {
         public const int CommercialAllDRAREBEX = 2;
-        public const int Prospective = 3;
+        public const int Prospective = 1;
     }
 }

@@ -110,6 +110,7 @@ namespace DravaRo.Client.ViewModels
             SalesEventExtended.EventStartTimeF = string.IsNullOrEmpty(SalesEventExtended.EventStartTime) ? SalesEventExtended.EventStartTimeF : ParseStringToTimeSpan(SalesEventExtended.EventStartTime);
             SalesEventExtended.EventEndDateF = string.IsNullOrEmpty(SalesEventExtended.EventEndDate) ? SalesEventExtended.EventEndDateF : ParseStringToDate(SalesEventExtended.EventEndDate);
             SalesEventExtended.EventEndTimeF = string.IsNullOrEmpty(SalesEventExtended.EventEndTime) ? SalesEventExtended.EventEndTimeF : ParseStringToTimeSpan(SalesEventExtended.EventEndTime);
+            SelectedShiftPatternIndex = shiftPatterns.FindIndex(x => x.Id == SalesEventExtended.ShiftPattern);
 
             SalesEventExtendedWithoutModifications = SalesEventExtended.ShallowCopy();
 

@@ -71,7 +71,7 @@ namespace DravaRo.Client.ViewModels
 			{
                 await salesEventSurveySvc.SaveSurveyQuestionsAsync(AuthToken, ActivityTypeDescription, CustomerId, Questions);
 
-                foreach (var page in Enumerable.Range(0, 2))
+                foreach (var page in Enumerable.Range(0, 1))
 				{
 					Page oldPage = Navigation.NavigationStack[Navigation.NavigationStack.Count - 2];
 					Navigation.RemovePage(oldPage);

@@ -180,7 +180,7 @@ namespace DravaRo.Client.ViewModels
 
 				MessagingCenter.Send(this, "SalesEventAdded", NewSalesEvent);
 
-				foreach (var page in Enumerable.Range(0, 3))
+				foreach (var page in Enumerable.Range(0, 2))
 				{
 					Page oldPage = Navigation.NavigationStack[Navigation.NavigationStack.Count - 2];
 					Navigation.RemovePage(oldPage);

@@ -118,6 +118,7 @@ namespace DravaRo.Client.ViewModels
         {
             // Load Sales Events
             var localSalesEvents = await SQLiteDb.GetAsyncConnection().Table<LocalCustomerSalesEvent>().Where(x => x.CustomerId == Customer.ID).ToListAsync();
+            SalesEvents.Clear();
             SalesEvents.AddRange(localSalesEvents.Select(
                 x => new SalesEvent
                 {
@@ -125,7 +126,7 @@ namespace DravaRo.Client.ViewModels
                     Comments = x.Comments,
                     EventStatusDescription = x.EventStatusDescription,
                     OutlookSentFlag = x.ExchangeAppointmentAddToOutlookFlag,
-                    JobberPresent = x.JobberPresent.ToString(),
+                    JobberPresent = x.JobberPresent ? "Yes" : "No",
                     CompletedDate = x.EventEndDate.ToString(),
                     CreatedBy = x.CreatedBy
                 }));

@@ -26,9 +26,9 @@ namespace DravaRo.Client.UI.Controls
             // localization manager here.
             this.Label = LocalResourcesManager.Instance.GetString(label);
             
-            // One-way binding: the cell only shows the trimmed bound value and never writes it
-            // back to the source.
-            this.SetBinding(ReadOnlyCell.ValueProperty, new Binding(bindingField, BindingMode.OneWay, new TextTrimValueConverter(), null));
+            // The cell shows the trimmed bound value; the text written back by EntryFocusedScreen
+            // goes to the source.
+            this.SetBinding(ReadOnlyCell.ValueProperty, new Binding(bindingField, BindingMode.TwoWay, new TextTrimValueConverter(), null));
         }
 
         #endregion

@@ -84,13 +84,12 @@ namespace DravaRo.Client.Views.SalesEvents
             {
                 // init new selectedassignee list
                 vm.SelectedAssignees = new ObservableRangeCollection<int>();
+                vm.NewSalesEvent.ExchangeAppointmentAssigneeList.Clear();
                 foreach (var asignee in vm.AssigneesSwitches)
                 {
                     if (asignee.Selected)
                     {
                         vm.SelectedAssignees.Add((int)asignee.ID);
-                        // Each run appends a fresh entry per selected switch without clearing this
-                        // list first, so selecting and returning twice adds the same user again.
                         vm.NewSalesEvent.ExchangeAppointmentAssigneeList.Add(new SalesEventAssignee
                         {
                             UserID = (int)asignee.ID

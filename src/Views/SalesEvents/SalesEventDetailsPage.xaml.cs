@@ -227,7 +227,7 @@ namespace DravaRo.Client.Views.SalesEvents
             {
                 CellFactory.GetLocalizedTimeEntryCell("TravelTime", "SalesEventExtended.TravelTime", false),
                 CellFactory.GetLocalizedTimeEntryCell("TimeOnsite", "SalesEventExtended.TimeOnsite", false),
-                CellFactory.GetLocalizedPickerCell("ShiftPattern", vm.AvailableShiftPatterns, @"SalesEventExtended.ShiftPattern", false),
+                CellFactory.GetLocalizedPickerCell("ShiftPattern", vm.AvailableShiftPatterns, "SelectedShiftPatternIndex", false),
             };
 
             // The cells are appended straight into the section, after the main fields.
