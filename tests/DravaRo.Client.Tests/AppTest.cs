@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using DravaRo.Client.UI.Localization;
 using DravaRo.Host;
@@ -43,6 +44,15 @@ namespace DravaRo.Client.Tests
 			Do("type 2 " + id);
 			Do("type 4 " + pin);
 			return Do("tap Log in");
+		}
+
+		/// <summary>Turns offline support on in the side menu (the first sync fills the local tables), then the device goes offline.</summary>
+		protected static void GoOffline()
+		{
+			var menu = Do("menu");
+			Do("toggle " + Regex.Match(menu, @"(\d+)\. switch").Groups[1].Value);
+			Do("back");
+			Do("offline");
 		}
 	}
 }

@@ -21,15 +21,6 @@ namespace DravaRo.Client.Tests
 			return Regex.Match(lines[i + 1], @"(\d+)\.").Groups[1].Value;
 		}
 
-		/// <summary>Turns offline support on in the side menu (the first sync fills the local tables), then the device goes offline.</summary>
-		static void GoOffline()
-		{
-			var menu = Do("menu");
-			Do("toggle " + Regex.Match(menu, @"(\d+)\. switch").Groups[1].Value);
-			Do("back");
-			Do("offline");
-		}
-
 		static string Search(string text)
 		{
 			Do("tap Customer name or CTS ID");

@@ -17,14 +17,6 @@ namespace DravaRo.Client.Tests
 			return Do("tap " + link);
 		}
 
-		static void GoOfflineWithOfflineSupport()
-		{
-			Do("menu");
-			Do("toggle 4");
-			Do("back");
-			Do("offline");
-		}
-
 		static int Count(string screen, string text) => screen.Split(text).Length - 1;
 
 		[Fact]
@@ -48,7 +40,7 @@ namespace DravaRo.Client.Tests
 		public void OfflineListShowsTheStoredEventsOnceEach()
 		{
 			LogIn();
-			GoOfflineWithOfflineSupport();
+			GoOffline();
 			OpenEvents("100103");
 			Do("tap add.png");
 
@@ -88,7 +80,7 @@ namespace DravaRo.Client.Tests
 		public void NewEventSavedOfflineIsStoredForTheUpload()
 		{
 			LogIn();
-			GoOfflineWithOfflineSupport();
+			GoOffline();
 			OpenEvents("100101");
 			Do("tap add.png");
 			Do("tap Visit");
