@@ -131,7 +131,6 @@ namespace DravaRo.Client.ViewModels
                     CreatedBy = x.CreatedBy
                 }));
 
-            // The flag reflects the whole collection after the add, not just the rows read here.
             NoSalesEvents = !SalesEvents.Any();
         }
 
