@@ -151,7 +151,8 @@ namespace DravaRo.Host
 		/// Waits until the app is idle: the main loop empty, no timer due within half a second and no HTTP request in
 		/// flight, and also no more thread-pool work than when the wait began (database calls) and no async void
 		/// method of the app still running (unless it waits on an open dialog) - all of it for 100 ms in a row.
-		/// Work of the second kind that goes on for 3 s with the first kind quiet counts as waiting, not working.
+		/// Work of the second kind that goes on for 10 s with the first kind quiet counts as waiting, not working
+		/// (a loaded machine's database calls can take seconds).
 		/// </summary>
 		public static void WaitIdle() => WaitIdle(PoolBusy());
 
@@ -168,7 +169,7 @@ namespace DravaRo.Host
 				bool working = PoolBusy() > poolBaseline || ThreadPool.PendingWorkItemCount > 0 || (loop.Operations > 0 && Dialogs.Count == 0);
 				if (loop.Pending > 0 || timerDue || HttpWatch.Active > 0)
 					quietSince = idleSince = now;
-				else if (working && now - quietSince < TimeSpan.FromSeconds(3))
+				else if (working && now - quietSince < TimeSpan.FromSeconds(10))
 					idleSince = now;
 				if (now - idleSince >= TimeSpan.FromMilliseconds(100))
 					return;
