@@ -100,16 +100,15 @@ namespace DravaRo.Client.Services
 
         public async Task<bool> IsValidValueAddedTaxFormat(string authToken, string vatID)
         {
-            // vatID is put into the query without escaping, so characters such as '&' or '#'
-            // change the URL.
-            var endpointUrl = $"{ApiEndpoint}/API/CustomerWizard/IsValidValueAddedTaxFormat?VatID={vatID}";
+            // vatID is escaped, so characters such as '&' or '#' stay part of the value.
+            var endpointUrl = $"{ApiEndpoint}/API/CustomerWizard/IsValidValueAddedTaxFormat?VatID={Uri.EscapeDataString(vatID)}";
 
             var request = new HttpRequestMessage(HttpMethod.Get, new Uri(endpointUrl));
 
             var response = await SendAuthenticatedRequestAsync(request, authToken, (IsValidValueAddedTaxFormat)null);
 
-            // If the fallback null is returned, reading Success throws.
-            return response.Success;
+            // The fallback null (offline, logged out, empty answer) counts as not valid.
+            return response != null && response.Success;
         }
     }
 }

@@ -276,11 +276,11 @@ namespace DravaRo.Client.ViewModels
                e.PropertyName != "SelectedItem" &&
                e.PropertyName != "IsValid") return;
 
-            var args = (object)e as PropertyChangingWithOldValueArgs<DravaRo.Client.Validations.ValidatablePicker>;
+            var args = (object)e as PropertyChangingWithOldValueArgs<DropdownItem>;
             if (args == null) return;
 
-            // Only continues when the empty item is selected.
-            if (args.NewValue == null || args.NewValue.SelectedItem != DropdownItem.EmptyItem) return;
+            // Only continues when a real item is selected.
+            if (args.NewValue == null || args.NewValue == DropdownItem.EmptyItem) return;
 
             // Checks if the value has changed.
             if (args.NewValue == args.OriginalValue)
@@ -576,7 +576,7 @@ namespace DravaRo.Client.ViewModels
                     )
                 }
             );
-            return true;
+            return false;
         }
             
 

@@ -245,7 +245,7 @@ namespace DravaRo.Client.ViewModels
                 });
             }
 
-            foreach (var brand in data.WonFromLossToPaintLines.Lines)
+            foreach (var brand in data.WonFromLossToPaintLines.Brands)
             {
                 Brands.Add(new DropdownItem()
                 {

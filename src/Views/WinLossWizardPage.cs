@@ -201,6 +201,7 @@ namespace DravaRo.Client.Views
             {
                 return;
             }
+            firstLoad = false;
 
             await vm.GetData();
             // Populate must come before the switches are added, as both loops read the lists it
@@ -219,7 +220,6 @@ namespace DravaRo.Client.Views
             vm.IsValid = ValidateActionSwitches() && ValidateSegmentsSwitches();
 
             vm.IsBusy = false;
-            firstLoad = false;
         }
     }
 }

@@ -567,7 +567,7 @@ public class Backend
             Type = (int)record["WinLossType"], Date = DateTime.Parse(record["WinLossDate"].ToString(), CultureInfo.InvariantCulture),
             LineId = (int)record["PaintLineId"], ReasonId = (int)record["WinLossReasons"][0]["ReasonId"], Comment = record["OtherReasonComment"]?.ToString()
         });
-        c.StatusId = db.Statuses.FirstOrDefault(s => s.Value == b["CustomerStatus"]?.ToString())?.Id ?? c.StatusId;
+        c.StatusId = db.Statuses.FirstOrDefault(s => s.Id == b["CustomerStatusId"]?.ToString())?.Id ?? c.StatusId;
         (c.Applications, c.Actions) = (Assigned(b["CustomerApplications"]), Assigned(b["CustomerActions"]));
         SetExtended(c, b);
         foreach (var p in b["CustomerPaintBrands"]?.AsArray() ?? new JsonArray())

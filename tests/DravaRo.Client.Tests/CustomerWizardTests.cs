@@ -93,15 +93,18 @@ namespace DravaRo.Client.Tests
 		[InlineData("Zip", "Enter a postal code.", false)]
 		[InlineData("Regular visits", "Select at least one action.", false)]
 		[InlineData("VAT number", "The VAT number is not valid.", true)]
+		[InlineData("offline", "The VAT number is not valid.", true)]
 		public void MissingFieldOrInvalidVatIsRefusedWithItsMessage(string field, string message, bool alerted)
 		{
 			OpenWizard();
 			Fill("Lakeshore Paint Pros", field);
-			if (field == "VAT number")
+			if (field == "VAT number" || field == "offline")
 			{
 				Set("toggle", "Open account");
-				Set("type", "VAT number", "12-AB");
+				Set("type", "VAT number", field == "offline" ? "DE123" : "12-AB");
 			}
+			if (field == "offline")
+				Do("offline");
 
 			screen = Do("tap Submit");
 

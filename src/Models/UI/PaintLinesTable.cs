@@ -181,19 +181,20 @@ namespace DravaRo.Client.Models.UI
                 existingBrand.Enabled.Selected = true;
 
 
-            // When the chosen item is a brand and not a line, line is still null here, so this
-            // step needs a line selection to succeed.
-            Brands.First(b => b.ID == brand.Id).Lines.Add(new PaintLinesLine
-            {
-                Name = line.Name,
-                ID = (int) line.Id,
-                Enabled = new SwitchItem
+            // When the chosen item is a brand and not a line, line is still null here, so no line
+            // is added.
+            if (line != null)
+                Brands.First(b => b.ID == brand.Id).Lines.Add(new PaintLinesLine
                 {
-                    Enabled = true,
-                    IsVisible = true,
-                    Selected = true
-                }
-            });
+                    Name = line.Name,
+                    ID = (int) line.Id,
+                    Enabled = new SwitchItem
+                    {
+                        Enabled = true,
+                        IsVisible = true,
+                        Selected = true
+                    }
+                });
 
             MessagingCenter.Send(this, "PaintLinesTableNeedsUpdate");
         }

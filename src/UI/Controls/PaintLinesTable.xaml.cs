@@ -10,8 +10,8 @@ namespace DravaRo.Client.UI.Controls
     {
         public static readonly BindableProperty BindingModelProperty =
             BindableProperty.Create("BindingModel", typeof(DravaRo.Client.Models.UI.PaintLinesTable),
-                typeof(DravaRo.Client.Models.UI.PaintLinesTable), new DravaRo.Client.Models.UI.PaintLinesTable(),
-                BindingMode.TwoWay);
+                typeof(DravaRo.Client.Models.UI.PaintLinesTable), null,
+                BindingMode.TwoWay, defaultValueCreator: bindable => new DravaRo.Client.Models.UI.PaintLinesTable());
         
         public DravaRo.Client.Models.UI.PaintLinesTable BindingModel
         {
@@ -53,7 +53,7 @@ namespace DravaRo.Client.UI.Controls
         {
             this.InitializeComponent();
 
-            // This subscribes to the default model instance, not to a model assigned later.
+            // This subscribes to this table's own default model, not to a model assigned later.
             this.BindingModel.PropertyChanged += (sender, e) =>
             {
                 // the bindable proeprty for caleed with default value
@@ -62,13 +62,14 @@ namespace DravaRo.Client.UI.Controls
                 MessagingCenter.Send((Models.UI.PaintLinesTable)sender, "PaintLinesTableNeedsUpdate");
             };
 
-            // Messages go by type and name, not by sender, so any model sending this name redraws
-            // every live table into its own grid.
+            // Messages go by type and name, not by sender, so each table redraws only for its own
+            // model.
             MessagingCenter.Subscribe<DravaRo.Client.Models.UI.PaintLinesTable>(
             this, "PaintLinesTableNeedsUpdate",
             (table) =>
            {
-               table.AddContent(ref TableGrid);
+               if (table == BindingModel)
+                   table.AddContent(ref TableGrid);
            });
 
             // This handler ignores the sent model and renders messages from this control's own

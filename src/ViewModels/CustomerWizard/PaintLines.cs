@@ -127,13 +127,17 @@ namespace DravaRo.Client.ViewModels.CustomerWizard
 			}
 
 			// Brands are shown only when the chosen manufacturer has any. With none, the picker
-			// keeps its earlier visibility over an empty list.
+			// is hidden.
 			if (BrandsPicker.Items.Count > 0)
 			{
 				BrandsPicker.IsVisible = true;
 				// Validating at once shows the required-brand message before the user picks a
 				// brand.
 				brandsPicker.Validate();
+			}
+			else
+			{
+				BrandsPicker.IsVisible = false;
 			}
 		}
 		

@@ -35,7 +35,7 @@ namespace DravaRo.Client.Models.Requests.WonLossCustomerWizard
             CustomerWizardWinLossType = (int)winLossWizardViewModel.data.WinLossType.Value;
             // First throws if no status matches the picked record status, so the status list must
             // contain the picker's ID.
-            CustomerStatusId = winLossWizardViewModel.data.CustomerStatuses.First(s => s.Id == winLossWizardViewModel.RecordStatusPicker.Value.ID).EnglishName;
+            CustomerStatusId = winLossWizardViewModel.data.CustomerStatuses.First(s => s.Id == winLossWizardViewModel.RecordStatusPicker.Value.ID).Id.ToString();
             CustomerStatus = winLossWizardViewModel.data.CustomerStatuses.First(s => s.Id == winLossWizardViewModel.RecordStatusPicker.Value.ID).EnglishName;
 
             CustomerWinsAndLosses = new List<CustomerWinAndLoss>()

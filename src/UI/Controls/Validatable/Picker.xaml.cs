@@ -11,10 +11,10 @@ namespace DravaRo.Client.UI.Controls.Validatable
         }
 
         /// <summary>
-        /// The default instance is created once and shared by every Picker that never sets this
-        /// property; bindings default to two-way.
+        /// Each Picker that never sets this property gets its own default instance; bindings
+        /// default to two-way.
         /// </summary>
-        public static readonly BindableProperty ValidatablePickerProperty = BindableProperty.Create(nameof(ValidatablePicker), typeof(ValidatablePicker), typeof(ValidatablePicker), new ValidatablePicker(), BindingMode.TwoWay);
+        public static readonly BindableProperty ValidatablePickerProperty = BindableProperty.Create(nameof(ValidatablePicker), typeof(ValidatablePicker), typeof(ValidatablePicker), null, BindingMode.TwoWay, defaultValueCreator: bindable => new ValidatablePicker());
 
         public ValidatablePicker ValidatablePicker
         {
