@@ -99,7 +99,7 @@ namespace DravaRo.Client.Services
                         new KeyValuePair<string, string>("Line1", updatedCustomer.Address),
                         new KeyValuePair<string, string>("City", updatedCustomer.City),
                         new KeyValuePair<string, string>("State", updatedCustomer.State),
-                        new KeyValuePair<string, string>("StateId", updatedCustomer.StateId.ToString()),
+                        new KeyValuePair<string, string>("StateId", updatedCustomer.StateId),
                         new KeyValuePair<string, string>("PostalCode", updatedCustomer.Zip),
                     })
             };

@@ -40,11 +40,14 @@ namespace DravaRo.Client.ViewModels
 
             IsBusy = true;
 
-            // If no location comes back, the method returns here with IsBusy still true.
+            // If no location comes back, the method clears IsBusy and returns here.
             var location = await GetCurrentLocationAsync();
 
             if (location == null)
+            {
+                IsBusy = false;
                 return;
+            }
 
             Lat = location.Latitude;
             Lng = location.Longitude;
@@ -167,6 +170,7 @@ namespace DravaRo.Client.ViewModels
                 else
                 {
                     // An empty table and an empty filter result both end here.
+                    originalCustomersResponse = new List<Customer>();
                     NoSearchResults = true;
                 }
             }

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
@@ -93,7 +92,7 @@ namespace DravaRo.Client.ViewModels
 
                 await Navigation.PopAsync();
             }
-            catch (HttpRequestException)
+            catch (Exception)
             {
                  ShowLocalizedMessage("Information", "SaveError");
             }

@@ -107,6 +107,10 @@ namespace DravaRo.Client.ViewModels
         /// </summary>
         public async Task OnCustomerContactAddedAsync(CustomerContactDetailsViewModel sender, CustomerContact contactAdded)
         {
+            // Lists of other customers still subscribed (pages left but not yet collected) keep
+            // their contacts.
+            if (contactAdded.CustomerId != customerId)
+                return;
             Contacts.Clear();
             ContactsLoaded = false;
             await LoadContactsAsync();
@@ -118,7 +122,11 @@ namespace DravaRo.Client.ViewModels
             // such contact.
             if (contact.CustomerId != customerId)
                 return;
-            var oldContact = Contacts.Single(x => x.ContactId == contact.ContactId);
+            // A list whose load failed, or that was loaded offline under local ids, has no such
+            // contact.
+            var oldContact = Contacts.SingleOrDefault(x => x.ContactId == contact.ContactId);
+            if (oldContact == null)
+                return;
             Contacts.Remove(oldContact);
             // The updated contact moves to the end of the list.
             Contacts.Add(contact);

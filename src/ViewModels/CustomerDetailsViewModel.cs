@@ -223,35 +223,40 @@ namespace DravaRo.Client.ViewModels
 
             IsBusy = true;
 
-            if (Settings.IsConnected)
+            try
             {
-                // Lookup data runs only after these three calls have finished. It reads
-                // StatusValue, State, CustomerTypeName and CollisionShopType from the details, and
-                // it reads ShowCollisionShopType, which the extended data sets.
-                await Task.WhenAll(new List<Task>
+                if (Settings.IsConnected)
                 {
-                    LoadDetailsAsync(),
-                    LoadExtendedDataAsync(),
-                    LoadCustomerMarketSegmentsAsync()
-                });
-                await LoadLookupDataAsync();
+                    // Lookup data runs only after these three calls have finished. It reads
+                    // StatusValue, State, CustomerTypeName and CollisionShopType from the details, and
+                    // it reads ShowCollisionShopType, which the extended data sets.
+                    await Task.WhenAll(new List<Task>
+                    {
+                        LoadDetailsAsync(),
+                        LoadExtendedDataAsync(),
+                        LoadCustomerMarketSegmentsAsync()
+                    });
+                    await LoadLookupDataAsync();
+                }
+                else
+                {
+                    // Offline, the lookup lists and market segments are not loaded. The pickers stay
+                    // empty and SelectableMarketSegments stays unset.
+                    var extendedDataTask = this.LoadExtendedDataOfflineAsync();
+                    var detailsTask = this.LoadDetailsOfflineAsync();
+                    await Task.WhenAll(extendedDataTask, detailsTask);
+
+
+                }
+                // This shallow copy is the unmodified baseline. The offline save compares against it,
+                // and the online save sends it to the server together with the edited Customer.
+                this.CustomerWithoutModifications = this.Customer.ShallowCopy();
+                CustomerReady = true;
             }
-            else
+            finally
             {
-                // Offline, the lookup lists and market segments are not loaded. The pickers stay
-                // empty and SelectableMarketSegments stays unset.
-                var extendedDataTask = this.LoadExtendedDataOfflineAsync();
-                var detailsTask = this.LoadDetailsOfflineAsync();
-                await Task.WhenAll(extendedDataTask, detailsTask);
-
-
+                this.IsLoadingInfo = false;
             }
-            // This shallow copy is the unmodified baseline. The offline save compares against it,
-            // and the online save sends it to the server together with the edited Customer.
-            this.CustomerWithoutModifications = this.Customer.ShallowCopy();
-            CustomerReady = true;
-
-            this.IsLoadingInfo = false;
         }
 
         /// <summary>
@@ -296,7 +301,9 @@ namespace DravaRo.Client.ViewModels
             IsBusy = true;
             try
             {
-                if (Settings.IsConnected)
+                // A form loaded offline has no lookup lists or market segments, so it is saved the
+                // offline way even when the device is back online.
+                if (Settings.IsConnected && this.SelectableMarketSegments != null)
                 {
                     await this.UpdateCustomerWhenOnlineAsync();
                     // After an online save, extended data and lookup lists are reloaded so the
@@ -617,13 +624,18 @@ namespace DravaRo.Client.ViewModels
             if (availableStatus != null && availableStatus.Any() && SelectedCustomerStatusTypeIndex >= 0)
                 Customer.StatusValue = availableStatus[SelectedCustomerStatusTypeIndex].Value;
 
-            // The selected indexes are used directly to read CustomerTypes, States and
-            // availableStates. These lookups depend on the lists filled by LoadLookupDataAsync.
-            Customer.CustomerTypeName = CustomerTypes[selectedCustomerTypeIndex];
+            // The selected indexes read CustomerTypes, States and availableStates, the lists
+            // filled by LoadLookupDataAsync; a type or state that matched no entry (-1) keeps its
+            // loaded value.
+            if (selectedCustomerTypeIndex >= 0)
+                Customer.CustomerTypeName = CustomerTypes[selectedCustomerTypeIndex];
             Customer.CustomerTypeId = availableCustomerTypes?.FirstOrDefault(x => x.Name.Equals(Customer.CustomerTypeName, StringComparison.CurrentCultureIgnoreCase))?.ItemId;
 
-            Customer.State = States[SelectedState];
-            Customer.StateId = availableStates[SelectedState].ItemId;
+            if (SelectedState >= 0)
+            {
+                Customer.State = States[SelectedState];
+                Customer.StateId = availableStates[SelectedState].ItemId;
+            }
 
             // Shop types are written back only when their list has items and a selection exists,
             // so a -1 index leaves the loaded value.

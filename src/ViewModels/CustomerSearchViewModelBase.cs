@@ -87,8 +87,8 @@ namespace DravaRo.Client.ViewModels
         }
 
         /// <summary>
-        /// Runs a search with a given service call and fills Customers. Only HttpRequestException
-        /// is caught; any other exception escapes and leaves IsBusy true.
+        /// Runs a search with a given service call and fills Customers. Any failure shows the
+        /// search error and clears IsBusy.
         /// </summary>
         protected async Task ExecuteSearchAsync<T>(T searchParams, Func<T, Task<IEnumerable<Customer>>> searchFn) where T : SearchCustomerRequestModel
         {
@@ -111,10 +111,11 @@ namespace DravaRo.Client.ViewModels
                 }
                 else
                 {
+                    originalCustomersResponse = new List<Customer>();
                     NoSearchResults = true;
                 }
             }
-            catch (System.Net.Http.HttpRequestException)
+            catch (Exception)
             {
                 ShowLocalizedMessage("Information", "CustomerSearchError");
             }

@@ -45,15 +45,15 @@ namespace DravaRo.Client.ViewModels
             // Set after the search has already reset IsBusy, so the view stays busy while the
             // groups are built.
             IsBusy = true;
-            // Single-target customers are grouped by the raw value. Their Target is not trimmed,
-            // unlike the values split out below.
+            // Single-target customers are grouped by the trimmed value, like the values split out
+            // below.
             var targetList = Customers.Where(x => !string.IsNullOrWhiteSpace(x.Target) && !x.Target.Contains(","))
-                .GroupBy(x => x.Target)
+                .GroupBy(x => x.Target.Trim())
                 .ToDictionary(x => x.Key, x => x.ToList());
 
-            // This runs over every customer, so a customer whose Target is null throws here. A
-            // customer whose Target is "A, B" is added to both "A" and "B".
-            var multiTargetCustomers = Customers.Where(c => c.Target.Contains(",")).ToList();
+            // Customers without a Target are skipped. A customer whose Target is "A, B" is added to
+            // both "A" and "B".
+            var multiTargetCustomers = Customers.Where(c => c.Target != null && c.Target.Contains(",")).ToList();
             foreach (var customer in multiTargetCustomers)
             {
                 var customerTargets = customer.Target.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(t => t.Trim()).ToList();

@@ -102,6 +102,48 @@ namespace DravaRo.Client.Tests
 		}
 
 		[Fact]
+		public void EditSavedOnlineAfterAListLoadedOfflineWasLeftIsShown()
+		{
+			LogIn();
+			GoOffline();
+			OpenContacts();
+			// Left but not yet collected, this list of local ids stays subscribed.
+			var offlineList = HostPlatform.TopPage;
+			Do("back");
+			Do("back");
+			Do("online");
+			Do("type 2 Lakeview");
+			Do("tap Lakeview");
+			Do("tap Contacts");
+			Do("tap Luis Ortega");
+			Do("tap Edit");
+			Do("type 5 Ortiz");
+
+			Assert.Contains("== Luis Ortiz ==", Do("tap Submit"));
+			GC.KeepAlive(offlineList);
+		}
+
+		[Fact]
+		public void ListLeftIsNotReloadedWhenAnotherCustomersContactIsAdded()
+		{
+			LogIn();
+			OpenContacts();
+			var lakeviewList = (CustomerContactsViewModel)HostPlatform.TopPage.BindingContext;
+			var maya = lakeviewList.Contacts[0];
+			Do("back");
+			Do("back");
+			Do("type 2 Lincoln");
+			Do("tap Lincoln");
+			Do("tap Contacts");
+			Do("tap add.png");
+			Do("type 3 Ann");
+			Do("type 5 Lee");
+
+			Assert.Contains("› Ann Lee", Do("tap Submit"));
+			Assert.Same(maya, lakeviewList.Contacts[0]);
+		}
+
+		[Fact]
 		public async Task ContactAddedOnlineIsSavedAndListed()
 		{
 			LogIn();
@@ -164,15 +206,20 @@ namespace DravaRo.Client.Tests
 			Assert.Equal(2, (await ServerContactsAsync()).Count());
 		}
 
-		[Fact]
-		public async Task SaveThatCannotReachTheServerKeepsTheForm()
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public async Task SaveThatCannotReachTheServerKeepsTheForm(bool offlineWithoutOfflineSupport)
 		{
 			LogIn();
 			OpenContacts();
 			Do("tap add.png");
 			Do("type 3 Ann");
 			Do("type 5 Lee");
-			await Server.StopAsync();
+			if (offlineWithoutOfflineSupport)
+				Do("offline");
+			else
+				await Server.StopAsync();
 
 			var screen = Do("tap Submit");
 

@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using DravaRo.Client.Models.Local;
 using DravaRo.Client.Persistance;
 using DravaRo.Host;
+using Plugin.Geolocator;
 using Xunit;
 
 namespace DravaRo.Client.Tests
@@ -86,6 +87,17 @@ namespace DravaRo.Client.Tests
 		}
 
 		[Fact]
+		public void ClosestShopsShownAgainWithoutAPositionFixAreNotLeftWorking()
+		{
+			LogIn();
+			Do("tap Closest shops");
+			Do("tap Lincoln Park");
+			CrossGeolocator.Current.Position = null;
+
+			Assert.DoesNotContain("(working…)", Do("back"));
+		}
+
+		[Fact]
 		public void ClosestShopsOfflineAreTheLocalShopsWithinFiveKilometresShownInMilesForAUsaUser()
 		{
 			LogIn();
@@ -154,6 +166,19 @@ namespace DravaRo.Client.Tests
 		}
 
 		[Fact]
+		public void EditOnlineOfACustomerWhoseStateIsNoListedStateIsSaved()
+		{
+			LogIn("10002", "5678");
+			Search("Thames");
+			Do("type " + After(Do("tap Thames"), "Address") + " 14 Wharf Rd");
+			Assert.Contains("The customer was updated.", Do("tap Submit"));
+			Do("tap OK");
+			Do("back");
+
+			Assert.Contains("entry: 14 Wharf Rd", Do("tap Thames"));
+		}
+
+		[Fact]
 		public void EditOfflineStoresTechniciansAsAPendingLocalChange()
 		{
 			LogIn();
@@ -170,6 +195,19 @@ namespace DravaRo.Client.Tests
 			Assert.False(local.AnnualShopSalesHasPendingChanges);
 			Do("back");
 			Assert.Contains("entry: 12", Do("tap Lincoln"));
+		}
+
+		[Fact]
+		public void EditOfflineSubmittedBackOnlineIsStoredAsAPendingLocalChange()
+		{
+			LogIn();
+			GoOffline();
+			Search("100102");
+			Do("type " + After(Do("tap Lincoln"), "Number of technicians") + " 12");
+			Do("online");
+
+			Assert.Contains("The customer was updated.", Do("tap Submit"));
+			Assert.True(SQLiteDb.GetConnection().Table<LocalCustomer>().First(c => c.CtsId == 100102).NumberOfTechsHasPendingChanges);
 		}
 
 		[Fact]
