@@ -166,7 +166,7 @@ namespace DravaRo.Client.Tests
 		}
 
 		[Fact]
-		public void EditOnlineOfACustomerWhoseStateIsNoListedStateIsSaved()
+		public void EditOnlineOfACustomerWithoutAListedStateIsSaved()
 		{
 			LogIn("10002", "5678");
 			Search("Thames");
