@@ -123,8 +123,8 @@ namespace DravaRo.Client.ViewModels
                         if (isCanada && miles > 5)
                             continue;
                         
-                        // The 5 km limit is strict: a shop at exactly 5000 m is left out.
-                        if (kilometers < 5) // maximum distance 5 km
+                        // Other users keep the 5 km limit, which is strict: a shop at exactly 5000 m is left out.
+                        if (isCanada || kilometers < 5) // maximum distance 5 km
                         {
                             var customer = new Customer()
                             {

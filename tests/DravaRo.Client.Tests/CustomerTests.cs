@@ -98,7 +98,7 @@ namespace DravaRo.Client.Tests
 		}
 
 		[Fact]
-		public void ClosestShopsOfflineAreTheLocalShopsWithinFiveKilometresShownInMilesForAUsaUser()
+		public void ClosestShopsOfflineAreTheLocalShopsWithinFiveMilesForAUsaUser()
 		{
 			LogIn();
 			GoOffline();
@@ -107,7 +107,7 @@ namespace DravaRo.Client.Tests
 			var shops = Rows(Do("tap Closest shops")).Select(r => string.Join(" · ", r.Split(" · ").Take(2)));
 
 			Assert.Equal(new[] { "Lakeview Collision Center · 0.94MI", "Uptown Paint & Body · 1.20MI", "Lincoln Park Auto Body · 1.70MI",
-				"Albany Park Body Works · 2.81MI" }, shops);
+				"Albany Park Body Works · 2.81MI", "Rogers Park Collision · 4.10MI" }, shops);
 		}
 
 		[Theory]
