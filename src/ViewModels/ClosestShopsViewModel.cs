@@ -40,11 +40,14 @@ namespace DravaRo.Client.ViewModels
 
             IsBusy = true;
 
-            // If no location comes back, the method returns here with IsBusy still true.
+            // If no location comes back, the method clears IsBusy and returns here.
             var location = await GetCurrentLocationAsync();
 
             if (location == null)
+            {
+                IsBusy = false;
                 return;
+            }
 
             Lat = location.Latitude;
             Lng = location.Longitude;
@@ -120,8 +123,8 @@ namespace DravaRo.Client.ViewModels
                         if (isCanada && miles > 5)
                             continue;
                         
-                        // The 5 km limit is strict: a shop at exactly 5000 m is left out.
-                        if (kilometers < 5) // maximum distance 5 km
+                        // Other users keep the 5 km limit, which is strict: a shop at exactly 5000 m is left out.
+                        if (isCanada || kilometers < 5) // maximum distance 5 km
                         {
                             var customer = new Customer()
                             {
@@ -167,6 +170,7 @@ namespace DravaRo.Client.ViewModels
                 else
                 {
                     // An empty table and an empty filter result both end here.
+                    originalCustomersResponse = new List<Customer>();
                     NoSearchResults = true;
                 }
             }

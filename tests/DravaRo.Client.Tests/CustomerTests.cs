@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using DravaRo.Client.Models.Local;
 using DravaRo.Client.Persistance;
 using DravaRo.Host;
+using Plugin.Geolocator;
 using Xunit;
 
 namespace DravaRo.Client.Tests
@@ -86,7 +87,18 @@ namespace DravaRo.Client.Tests
 		}
 
 		[Fact]
-		public void ClosestShopsOfflineAreTheLocalShopsWithinFiveKilometresShownInMilesForAUsaUser()
+		public void ClosestShopsShownAgainWithoutAPositionFixAreNotLeftWorking()
+		{
+			LogIn();
+			Do("tap Closest shops");
+			Do("tap Lincoln Park");
+			CrossGeolocator.Current.Position = null;
+
+			Assert.DoesNotContain("(working…)", Do("back"));
+		}
+
+		[Fact]
+		public void ClosestShopsOfflineAreTheLocalShopsWithinFiveMilesForAUsaUser()
 		{
 			LogIn();
 			GoOffline();
@@ -95,7 +107,7 @@ namespace DravaRo.Client.Tests
 			var shops = Rows(Do("tap Closest shops")).Select(r => string.Join(" · ", r.Split(" · ").Take(2)));
 
 			Assert.Equal(new[] { "Lakeview Collision Center · 0.94MI", "Uptown Paint & Body · 1.20MI", "Lincoln Park Auto Body · 1.70MI",
-				"Albany Park Body Works · 2.81MI" }, shops);
+				"Albany Park Body Works · 2.81MI", "Rogers Park Collision · 4.10MI" }, shops);
 		}
 
 		[Theory]
@@ -154,6 +166,19 @@ namespace DravaRo.Client.Tests
 		}
 
 		[Fact]
+		public void EditOnlineOfACustomerWithoutAListedStateIsSaved()
+		{
+			LogIn("10002", "5678");
+			Search("Thames");
+			Do("type " + After(Do("tap Thames"), "Address") + " 14 Wharf Rd");
+			Assert.Contains("The customer was updated.", Do("tap Submit"));
+			Do("tap OK");
+			Do("back");
+
+			Assert.Contains("entry: 14 Wharf Rd", Do("tap Thames"));
+		}
+
+		[Fact]
 		public void EditOfflineStoresTechniciansAsAPendingLocalChange()
 		{
 			LogIn();
@@ -170,6 +195,19 @@ namespace DravaRo.Client.Tests
 			Assert.False(local.AnnualShopSalesHasPendingChanges);
 			Do("back");
 			Assert.Contains("entry: 12", Do("tap Lincoln"));
+		}
+
+		[Fact]
+		public void EditOfflineSubmittedBackOnlineIsStoredAsAPendingLocalChange()
+		{
+			LogIn();
+			GoOffline();
+			Search("100102");
+			Do("type " + After(Do("tap Lincoln"), "Number of technicians") + " 12");
+			Do("online");
+
+			Assert.Contains("The customer was updated.", Do("tap Submit"));
+			Assert.True(SQLiteDb.GetConnection().Table<LocalCustomer>().First(c => c.CtsId == 100102).NumberOfTechsHasPendingChanges);
 		}
 
 		[Fact]
