@@ -47,10 +47,10 @@ namespace DravaRo.Client.Models
             ActivityTypeDescription = activityTypeDescription;
             var defaultTime = DateTime.Now;
             EventStartDate = new DateTime(defaultTime.Year, defaultTime.Month, defaultTime.Day);
-            EventEndDate = new DateTime(defaultTime.Year, defaultTime.Month, defaultTime.Day);
+            EventEndDate = defaultTime.AddHours(1).Date;
             EventStartTime = new TimeSpan(defaultTime.Hour, 0, 0);
-            // Taken from the next hour's clock value, so at 23:xx the end time becomes 00:00 on
-            // the same date and ends before the start.
+            // Taken from the next hour's clock value and date, so at 23:xx the event ends at 00:00
+            // on the next day.
             EventEndTime = new TimeSpan(defaultTime.AddHours(1).Hour, 0, 0);
             ExchangeAppointmentAssigneeList = new List<SalesEventAssignee>();
             // Set last, because the property setters above would otherwise clear it; the defaults

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -104,17 +105,26 @@ namespace DravaRo.Client.ViewModels
         {
             IsBusy = true;
 
-            SalesEventExtended = await salesEventsSvc.DownloadSalesEventsByActivityIdAsync(AuthToken, SalesEvent.ActivityId);
+            try
+            {
+                SalesEventExtended = await salesEventsSvc.DownloadSalesEventsByActivityIdAsync(AuthToken, SalesEvent.ActivityId);
 
-            SalesEventExtended.EventStartDateF = string.IsNullOrEmpty(SalesEventExtended.EventStartDate) ? SalesEventExtended.EventStartDateF : ParseStringToDate(SalesEventExtended.EventStartDate);
-            SalesEventExtended.EventStartTimeF = string.IsNullOrEmpty(SalesEventExtended.EventStartTime) ? SalesEventExtended.EventStartTimeF : ParseStringToTimeSpan(SalesEventExtended.EventStartTime);
-            SalesEventExtended.EventEndDateF = string.IsNullOrEmpty(SalesEventExtended.EventEndDate) ? SalesEventExtended.EventEndDateF : ParseStringToDate(SalesEventExtended.EventEndDate);
-            SalesEventExtended.EventEndTimeF = string.IsNullOrEmpty(SalesEventExtended.EventEndTime) ? SalesEventExtended.EventEndTimeF : ParseStringToTimeSpan(SalesEventExtended.EventEndTime);
-            SelectedShiftPatternIndex = shiftPatterns.FindIndex(x => x.Id == SalesEventExtended.ShiftPattern);
+                SalesEventExtended.EventStartDateF = string.IsNullOrEmpty(SalesEventExtended.EventStartDate) ? SalesEventExtended.EventStartDateF : ParseStringToDate(SalesEventExtended.EventStartDate);
+                SalesEventExtended.EventStartTimeF = string.IsNullOrEmpty(SalesEventExtended.EventStartTime) ? SalesEventExtended.EventStartTimeF : ParseStringToTimeSpan(SalesEventExtended.EventStartTime);
+                SalesEventExtended.EventEndDateF = string.IsNullOrEmpty(SalesEventExtended.EventEndDate) ? SalesEventExtended.EventEndDateF : ParseStringToDate(SalesEventExtended.EventEndDate);
+                SalesEventExtended.EventEndTimeF = string.IsNullOrEmpty(SalesEventExtended.EventEndTime) ? SalesEventExtended.EventEndTimeF : ParseStringToTimeSpan(SalesEventExtended.EventEndTime);
+                SelectedShiftPatternIndex = shiftPatterns.FindIndex(x => x.Id == SalesEventExtended.ShiftPattern);
 
-            SalesEventExtendedWithoutModifications = SalesEventExtended.ShallowCopy();
-
-            IsBusy = false;
+                SalesEventExtendedWithoutModifications = SalesEventExtended.ShallowCopy();
+            }
+            catch (Exception)
+            {
+                ShowLocalizedMessage("Information", "ErrorLoadingSalesEvents");
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         DateTime ParseStringToDate(string date)
@@ -124,7 +134,7 @@ namespace DravaRo.Client.ViewModels
             // Slash dates are read as month first, so "03/04/2024" is March 4. Anything without a
             // slash must be exactly "yyyy-MM-dd", or ParseExact throws.
             string format = date.Contains("/") ? "MM/dd/yyyy" : "yyyy-MM-dd";
-            return DateTime.ParseExact(date, format, null);
+            return DateTime.ParseExact(date, format, CultureInfo.InvariantCulture);
         }
 
         TimeSpan ParseStringToTimeSpan(string date)
@@ -333,8 +343,8 @@ namespace DravaRo.Client.ViewModels
             var dateFormat = "yyyy-MM-dd";
             var timeFormat = "hh':'mm";
             // A date equal to DefaultDate is sent as an empty string, meaning no date.
-            SalesEventExtended.EventStartDate = SalesEventExtended.EventStartDateF.Equals(SalesEventExtended.DefaultDate) ? string.Empty : SalesEventExtended.EventStartDateF.ToString(dateFormat);
-            SalesEventExtended.EventEndDate = SalesEventExtended.EventEndDateF.Equals(SalesEventExtended.DefaultDate) ? string.Empty : SalesEventExtended.EventEndDateF.ToString(dateFormat);
+            SalesEventExtended.EventStartDate = SalesEventExtended.EventStartDateF.Equals(SalesEventExtended.DefaultDate) ? string.Empty : SalesEventExtended.EventStartDateF.ToString(dateFormat, CultureInfo.InvariantCulture);
+            SalesEventExtended.EventEndDate = SalesEventExtended.EventEndDateF.Equals(SalesEventExtended.DefaultDate) ? string.Empty : SalesEventExtended.EventEndDateF.ToString(dateFormat, CultureInfo.InvariantCulture);
             // "hh" on a TimeSpan is the hours part, 0 to 23, so 14:05 is sent as "14:05".
             SalesEventExtended.EventStartTime = SalesEventExtended.EventStartTimeF.ToString(timeFormat);
             SalesEventExtended.EventEndTime = SalesEventExtended.EventEndTimeF.ToString(timeFormat);

@@ -51,10 +51,20 @@ namespace DravaRo.Client.ViewModels
 
 			IsBusy = true;
 
-            var questions = await salesEventSurveySvc.GetSurveyQuestionAsync(AuthToken);
-			Questions.AddRange(questions);
-			questionsLoaded = true;
-			IsBusy = false;
+			try
+			{
+				var questions = await salesEventSurveySvc.GetSurveyQuestionAsync(AuthToken);
+				Questions.AddRange(questions);
+				questionsLoaded = true;
+			}
+			catch (Exception)
+			{
+				ShowLocalizedMessage("Information", "ErrorWhileSendingRequest");
+			}
+			finally
+			{
+				IsBusy = false;
+			}
 		}
 
 		private async Task ExecuteSaveSurveyCommand()

@@ -244,13 +244,22 @@ namespace DravaRo.Client.ViewModels
 
             IsBusy = true;
 
-            // Refreshes only when online. Offline, the list stays as it was.
-            if (Settings.IsConnected)
+            try
             {
-                await this.InitSalesEventsAsync();
+                // Refreshes only when online. Offline, the list stays as it was.
+                if (Settings.IsConnected)
+                {
+                    await this.InitSalesEventsAsync();
+                }
             }
-
-            IsBusy = false;
+            catch (System.Exception)
+            {
+                this.ShowLocalizedMessage("Information", "ErrorLoadingSalesEvents");
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
     }
 }

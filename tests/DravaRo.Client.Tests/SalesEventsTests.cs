@@ -1,6 +1,13 @@
+using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using DravaRo.Client.Models.Local;
 using DravaRo.Client.Persistance;
+using DravaRo.Client.ViewModels;
+using DravaRo.Client.Views.SalesEvents;
+using DravaRo.Host;
+using Xamarin.Forms;
 using Xunit;
 
 namespace DravaRo.Client.Tests
@@ -156,6 +163,152 @@ namespace DravaRo.Client.Tests
 			Assert.Contains("entry: 01:30 (off)", added);
 			Assert.Contains("entry: 03:00 (off)", added);
 			Assert.Contains("picker: Nights (off)", added);
+		}
+
+		[Fact]
+		public void NewEventMadeInTheLastHourOfTheDayEndsAtMidnightAndCanBeSaved()
+		{
+			LogIn();
+			OpenEvents("100101");
+			Do("tap add.png");
+			Do("tap Visit");
+			// A whole-hour zone where it is now 23:xx (Etc/GMT+N lies N hours behind UTC).
+			var offset = 23 - DateTime.UtcNow.Hour;
+			offset -= offset > 14 ? 24 : 0;
+			Environment.SetEnvironmentVariable("TZ", offset > 0 ? "Etc/GMT-" + offset : "Etc/GMT+" + -offset);
+			TimeZoneInfo.ClearCachedData();
+			try
+			{
+				Do("tap Sales call");
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TZ", null);
+				TimeZoneInfo.ClearCachedData();
+			}
+
+			Assert.Contains("== Sales events ==", Do("tap Submit"));
+		}
+
+		[Fact]
+		public void ReturnToTheNewEventFormOfflineShowsOnlyTheAssigneePicker()
+		{
+			LogIn();
+			OpenEvents("100101");
+			Do("tap add.png");
+			Do("tap Visit");
+			Do("tap Sales call");
+			Do("offline");
+			Do("tap Assignees");
+
+			var form = Do("back");
+
+			Assert.Equal(1, Count(form, "picker:"));
+			Assert.DoesNotContain("None selected", form);
+		}
+
+		[Fact]
+		public async Task ListReloadThatFailsAfterAnEventIsAddedIsReportedAndLeavesTheListFree()
+		{
+			LogIn();
+			OpenEvents("100101");
+			Do("tap add.png");
+			Do("tap Visit");
+			Do("tap Sales call");
+			var form = (NewSalesEventViewModel)HostPlatform.TopPage.BindingContext;
+			var list = (SalesEventsViewModel)HostPlatform.TopPage.Navigation.NavigationStack.OfType<SalesEventsPage>().Single().BindingContext;
+			await Server.StopAsync();
+
+			// What the form sends once its event is saved; the list's reload then finds no server.
+			HostPlatform.Run(() => MessagingCenter.Send(form, "SalesEventAdded", form.NewSalesEvent));
+
+			Assert.Contains("The sales events could not be loaded.", Do("show"));
+			Assert.False(list.IsBusy);
+		}
+
+		[Fact]
+		public async Task SurveyThatCannotLoadItsQuestionsSaysItAndStopsWorking()
+		{
+			LogIn();
+			OpenEvents("100101");
+			Do("tap add.png");
+			await Server.StopAsync();
+
+			var survey = Do("tap Yes/No survey");
+
+			Assert.Contains("There was an error while sending the request.", survey);
+			Assert.DoesNotContain("working", survey);
+		}
+
+		[Fact]
+		public async Task EventDetailsThatCannotBeLoadedSayItOnceAndStopWorking()
+		{
+			LogIn();
+			OpenEvents("100101");
+			await Server.StopAsync();
+
+			var details = Do("tap Marketing/Promotion");
+
+			Assert.Contains("The sales events could not be loaded.", details);
+			Assert.DoesNotContain("The assignees could not be loaded.", details);
+			Assert.DoesNotContain("working", details);
+		}
+
+		[Fact]
+		public void EventDatesAreReadAndSavedAsGregorianDatesInAThaiCalendarCulture()
+		{
+			LogIn();
+			OpenEvents("100101");
+			CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("th-TH");
+			try
+			{
+				Do("tap Marketing/Promotion");
+				Do("type 16 2027-07-02");
+				Do("tap Submit");
+			}
+			finally
+			{
+				CultureInfo.DefaultThreadCurrentCulture = null;
+			}
+
+			var details = Do("tap Marketing/Promotion");
+
+			Assert.Contains("date: 2027-06-02", details);
+			Assert.Contains("date: 2027-07-02", details);
+		}
+
+		[Fact]
+		public void EditedDatesSurviveTheCommentEditorAndAllAssigneesCanBeCleared()
+		{
+			LogIn();
+			OpenEvents("100101");
+			Do("tap Marketing/Promotion");
+			Do("type 16 2027-06-03");
+			Do("tap Comments");
+			Do("type 1 Promotion runs two days");
+			Do("tap OK");
+			Do("tap Assignees");
+			Do("toggle 4");
+			var cleared = Do("back");
+
+			Do("tap Submit");
+			var details = Do("tap Promotion runs two days");
+
+			Assert.Contains("Assignees · None selected", cleared);
+			Assert.Contains("Assignees · None selected", details);
+			Assert.Contains("date: 2027-06-03", details);
+		}
+
+		[Fact]
+		public void DetailsStillShowAfterTheDeviceGoesOfflineAndTheCommentEditorCloses()
+		{
+			LogIn();
+			OpenEvents("100101");
+			Do("tap Marketing/Promotion");
+			Do("offline");
+			Do("tap Comments");
+
+			Assert.Contains("Comments · Spring clearcoat promotion.", Do("tap OK"));
 		}
 
 		[Theory]

@@ -48,8 +48,8 @@ namespace DravaRo.Client.Views.SalesEvents
                 ukAndIrelandFieldsAdded = true;
             }
 
-            // OnAppearing runs again on every return to this page, so in offline mode another
-            // picker cell is appended to the assignee section each time.
+            // OnAppearing runs again on every return to this page, so in offline mode the
+            // assignee section is emptied before its picker cell is added.
             if (Helpers.Settings.Current.IsConnected)
             {
                 ShowAsignees();
@@ -65,6 +65,7 @@ namespace DravaRo.Client.Views.SalesEvents
                 assigneePicker.SetBinding(PickerCell.SelectedItemIndexProperty,
                     new Binding("SelectedAssigneeIndex", BindingMode.TwoWay));
 
+                AssigneesTableSection.Clear();
                 AssigneesTableSection.Add(assigneePicker);
             }
         }

@@ -37,9 +37,10 @@ namespace DravaRo.Client.Views.SalesEvents
         }
 
         /// <summary>
-        /// This runs on every appearance, including the return from the assignee picker. Data loads
-        /// first, then the status list, and the picker is initialised from that list before any
-        /// cells that bind to it are built.
+        /// This runs on every appearance, including the return from the assignee picker. The event's
+        /// data and the status list load on the first one only, so edits made before such a return
+        /// are kept, and the picker is initialised from that list before any cells that bind to it
+        /// are built.
         /// </summary>
         protected override async void OnAppearing()
         {
@@ -47,9 +48,16 @@ namespace DravaRo.Client.Views.SalesEvents
             vm.IsReady = false;
             base.OnAppearing();
 
-            await vm.GetSalesEventsExtendedData();
+            if (vm.SalesEventExtended == null)
+            {
+                await vm.GetSalesEventsExtendedData();
+                // The download failed: there is no event to show.
+                if (vm.SalesEventExtended == null)
+                    return;
+            }
             await vm.LoadAssigneesAsync();
-            await vm.GetSalesEventStatusesAsync();
+            if (vm.AvailableEventStatuses == null)
+                await vm.GetSalesEventStatusesAsync();
             vm.InitEventStatusPicker();
             vm.InitDataWasModifiedHandler();
             AddFormItems();
@@ -82,11 +90,14 @@ namespace DravaRo.Client.Views.SalesEvents
                 }
             }
 
-            // An empty selection leaves the loaded assignee list untouched, so this branch never
-            // clears it to nothing.
-            if (vm.SelectedAssignees.Any())
+            // Once the switches exist they replace the loaded assignee list, so an empty selection
+            // clears it.
+            if (vm.AssigneesSwitches.Any())
             {
                 vm.SalesEventExtended.ExchangeAppointmentAssigneeList.Clear();
+                // This enables Submit whenever the switches exist, even for a selection that
+                // matches the loaded list. It runs on every appearance once the switches exist.
+                vm.DataWasModified = true;
 
                 foreach (var assignee in vm.SelectedAssignees)
                 {
@@ -94,9 +105,6 @@ namespace DravaRo.Client.Views.SalesEvents
                     {
                         Assignee = vm.AvailableAssignees.First(x => x.UserID == assignee),
                     });
-                    // This enables Submit whenever any selection exists, even one that matches the
-                    // loaded list. It runs on every appearance once the switches exist.
-                    vm.DataWasModified = true;
                 }
 
             }
