@@ -173,7 +173,7 @@ namespace DravaRo.Client.Tests
 			Do("tap add.png");
 			Do("tap Visit");
 			// A whole-hour zone where it is now 23:xx (Etc/GMT+N lies N hours behind UTC).
-			var offset = 23 - DateTime.UtcNow.Hour;
+			var (zone, offset) = (Environment.GetEnvironmentVariable("TZ"), 23 - DateTime.UtcNow.Hour);
 			offset -= offset > 14 ? 24 : 0;
 			Environment.SetEnvironmentVariable("TZ", offset > 0 ? "Etc/GMT-" + offset : "Etc/GMT+" + -offset);
 			TimeZoneInfo.ClearCachedData();
@@ -183,7 +183,7 @@ namespace DravaRo.Client.Tests
 			}
 			finally
 			{
-				Environment.SetEnvironmentVariable("TZ", null);
+				Environment.SetEnvironmentVariable("TZ", zone);
 				TimeZoneInfo.ClearCachedData();
 			}
 
