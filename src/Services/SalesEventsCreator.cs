@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using DravaRo.Client.Models;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -36,7 +37,7 @@ namespace DravaRo.Client.Services
             {
                 // Example: 5 March 2024 14:07:09 becomes "20240305T14:07:09"; the seconds are
                 // sent, unlike the event times in the body.
-                endpointUrl += $"&ModifiedDate={updatedAtUtc.Value.ToString("yyyyMMddTHH:mm:ss")}";
+                endpointUrl += $"&ModifiedDate={updatedAtUtc.Value.ToString("yyyyMMddTHH:mm:ss", CultureInfo.InvariantCulture)}";
             }
 
             // Values are sent as strings (flags as "1"/"0" or bool text, status as its integer) so
@@ -49,15 +50,15 @@ namespace DravaRo.Client.Services
                 { "CustomerId", newSalesEvent.CustomerId.ToString() },
                 { "Comments", newSalesEvent.Comments ?? string.Empty },
                 { "JobberPresent", newSalesEvent.JobberPresent ? "1" : "0" },
-                { "EventEndDate", newSalesEvent.EventEndDateTime.ToString(DateFormat) },
-                { "EventEndTime", newSalesEvent.EventEndDateTime.ToString(TimeFormat) },
-                { "EventStartDate", newSalesEvent.EventStartDateTime.ToString(DateFormat) },
-                { "EventStartTime", newSalesEvent.EventStartDateTime.ToString(TimeFormat) },
+                { "EventEndDate", newSalesEvent.EventEndDateTime.ToString(DateFormat, CultureInfo.InvariantCulture) },
+                { "EventEndTime", newSalesEvent.EventEndDateTime.ToString(TimeFormat, CultureInfo.InvariantCulture) },
+                { "EventStartDate", newSalesEvent.EventStartDateTime.ToString(DateFormat, CultureInfo.InvariantCulture) },
+                { "EventStartTime", newSalesEvent.EventStartDateTime.ToString(TimeFormat, CultureInfo.InvariantCulture) },
                 { "EventStatus", ((int)newSalesEvent.EventStatus).ToString() },
                 { "ExchangeAppointmentAddToOutlookFlag", newSalesEvent.ExchangeAppointmentAddToOutlookFlag.ToString() },
                 { "ExchangeAppointmentAssigneeList", GetAssigneeList(newSalesEvent.ExchangeAppointmentAssigneeList) },
                 { "ExchangeAppointmentFullDayFlag", newSalesEvent.ExchangeAppointmentFullDayFlag.ToString() },
-                { "CompletedDate", DateTime.Now.ToString(DateFormat) }
+                { "CompletedDate", DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture) }
             };
 
             // ActivityTypeId is sent only when positive; zero or a negative id leaves the key out

@@ -265,6 +265,11 @@ namespace DravaRo.Client.Tests
 				Do("tap Marketing/Promotion");
 				Do("type 16 2027-07-02");
 				Do("tap Submit");
+				Do("tap add.png");
+				Do("tap Visit");
+				Do("tap Sales call");
+				Do("type 18 Added in Thai");
+				Do("tap Submit");
 			}
 			finally
 			{
@@ -272,9 +277,12 @@ namespace DravaRo.Client.Tests
 			}
 
 			var details = Do("tap Marketing/Promotion");
+			Do("back");
+			var added = Do("tap Added in Thai");
 
 			Assert.Contains("date: 2027-06-02", details);
 			Assert.Contains("date: 2027-07-02", details);
+			Assert.Contains("Start date · " + DateTime.Now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), added);
 		}
 
 		[Fact]
