@@ -235,6 +235,14 @@ namespace DravaRo.Client.ViewModels
 			{
 				Crashes.TrackError(ex);
 
+				// A failed first sync closes its loading page and turns offline support back off: the
+				// side menu built again behind that page would otherwise start the sync again at once.
+				if (!IsSynced && LastSyncLocalTime.Equals(DateTime.MinValue))
+				{
+					IsOfflineSupportEnabled = false;
+					MessagingCenter.Send<object>(this, "FinishedOfflineDataSync");
+				}
+
 				ShowMessage("Error", "There was an error while syncing the data.");
 			}
 			finally
