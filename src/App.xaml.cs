@@ -75,7 +75,21 @@ namespace DravaRo.Client
             // Logged In
             MessagingCenter.Subscribe<LoginViewModel, int>(this, "LoggedIn", async (sender, territoryId) =>
             {
-                await OnLoggedInAsync(sender, territoryId);
+                try
+                {
+                    await OnLoggedInAsync(sender, territoryId);
+                }
+                catch (Exception ex)
+                {
+                    // A failed sync ends the session, so the login that follows syncs again.
+                    Crashes.TrackError(ex);
+                    MessagingCenter.Send<object, AlertMessage>(this, "Message", new AlertMessage
+                    {
+                        Title = AppResources.LoginPage_Error_Title,
+                        Message = AppResources.LoginPage_Error_ServerError
+                    });
+                    MessagingCenter.Send<object>(this, "GoToLoginPage");
+                }
             });
 
 			// Token Expired

@@ -123,14 +123,15 @@ namespace DravaRo.Client.Services.Sync
 
             if (lookupDataToSave.Any())
             {
-                // An SQLiteException during insert is swallowed. The table, already dropped and
-                // recreated, may then be left empty.
+                // An SQLiteException during insert reaches the caller, so a table left empty is
+                // not recorded as synced.
                 try
                 {
 				    await connection.InsertAllAsync(lookupDataToSave);
                 }
                 catch (SQLite.SQLiteException)
                 {
+                    throw;
                 }
             }
         }
