@@ -208,8 +208,9 @@ namespace DravaRo.Client.ViewModels
                 }
                 else
                 {
-                    // If there are no item with default type then get next parent item type.
-                    return GetDefaultChildrenItemsType(defaultChildrenType.Value);
+                    // If there are no item with default type then get next parent item type;
+                    // below a region there is none, so its children stay territories.
+                    return GetDefaultChildrenItemsType(defaultChildrenType.Value) ?? defaultChildrenType;
                 }
             }
 
