@@ -28,6 +28,7 @@ namespace DravaRo.Client.Behaviors
 
         protected override void OnDetachingFrom(Entry bindable)
         {
+            bindable.TextChanged -= TextChanged_Handler;
             base.OnDetachingFrom(bindable);
         }
 

@@ -24,7 +24,7 @@ namespace DravaRo.Client.UI.Behaviors
             {
                 // Hours take any two digits and minutes 00–59: "09:45" matches, while "9:45" and
                 // "09:75" turn red.
-                bool isValid = Regex.IsMatch(args.NewTextValue, @"\d{2}:[0-5]{1}\d{1}");
+                bool isValid = Regex.IsMatch(args.NewTextValue, @"^\d{2}:[0-5]{1}\d{1}$");
                 ((Entry)sender).TextColor = isValid ? Color.Default : Color.Red;
             }
         }

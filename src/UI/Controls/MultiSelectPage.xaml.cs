@@ -23,21 +23,24 @@ namespace DravaRo.Client.UI.Controls
         {
             base.OnAppearing();
 
-            multiSelectList.ItemSelected += (sender, e) =>
-            {
-                // Clearing SelectedItem below re-raises ItemSelected with null; this return stops
-                // that recursion.
-                if (e.SelectedItem == null)
-                    return;
+            multiSelectList.ItemSelected += OnItemSelected;
+        }
 
-                // Reset so that an item doesnt stay highlighted
-                multiSelectList.SelectedItem = null;
-            };
+        void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            // Clearing SelectedItem below re-raises ItemSelected with null; this return stops
+            // that recursion.
+            if (e.SelectedItem == null)
+                return;
+
+            // Reset so that an item doesnt stay highlighted
+            multiSelectList.SelectedItem = null;
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            multiSelectList.ItemSelected -= OnItemSelected;
 
             // Sent on each disappearance, not only when leaving for good; the page itself is the
             // sender.
