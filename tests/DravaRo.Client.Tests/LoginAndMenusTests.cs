@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using DravaRo.Client.Helpers;
 using DravaRo.Client.UI.ValueConverters;
+using DravaRo.Client.ViewModels;
 using DravaRo.Client.Views;
 using DravaRo.Client.Views.Common;
 using DravaRo.Host;
@@ -83,6 +84,20 @@ namespace DravaRo.Client.Tests
 			Do("offline");
 			Assert.Contains("The server could not be reached.", LogIn("10001", pin));
 			Assert.IsType<LoginPage>(HostPlatform.TopPage);
+		}
+
+		[Fact]
+		public void ASyncFailingAfterLoginShowsTheLoginPageAgainAndTheNextLoginSyncs()
+		{
+			// The network drops once the login is through: the syncs that follow it fail.
+			MessagingCenter.Subscribe<LoginViewModel, int>(this, "LoggedIn", (_, _) => Settings.Current.ApiEndpoint = "http://127.0.0.1:1");
+			Assert.Contains("The server could not be reached.", LogIn());
+			MessagingCenter.Unsubscribe<LoginViewModel, int>(this, "LoggedIn");
+			Assert.IsType<LoginPage>(HostPlatform.TopPage);
+			Assert.False(Settings.Current.UserIsLoggedIn);
+			Do("tap OK");
+			Assert.Contains("Collision / Chicago North", LogIn());
+			Assert.False(Settings.Current.IsFirstRun);
 		}
 
 		[Fact]

@@ -84,6 +84,43 @@ namespace DravaRo.Client.Tests
 		}
 
 		[Fact]
+		public void ARegionWithoutTerritoriesAndTheAllRegionOpenTheTerritoryPage()
+		{
+			LogIn();
+			var connection = SQLiteDb.GetConnection();
+			connection.Insert(new SalesStructureItem(SalesStructureItemType.Region) { ItemId = 113, Name = "Chicago Loop", ParentSalesStructureId = 11 });
+			var allTerritories = connection.Table<SalesStructureItem>().First(i => i.Type == SalesStructureItemType.Territory && i.ItemId == 999999);
+			allTerritories.ParentSalesStructureId = null;
+			connection.Update(allTerritories);
+			Do("menu");
+			foreach (var row in new[] { "Segment", "Collision", "North America Collision" })
+				Do("tap " + row);
+
+			Assert.Contains("== Territory ==", Do("tap Chicago Loop"));
+			Do("back");
+			Assert.Contains("West Suburbs", Do("tap All"));
+		}
+
+		[Fact]
+		public void AFailedFirstSyncClosesTheLoadingPageAndLeavesOfflineSupportOffToTryAgain()
+		{
+			LogIn();
+			var api = Settings.Current.ApiEndpoint;
+			Settings.Current.ApiEndpoint = "http://127.0.0.1:1";
+			Do("menu");
+
+			Assert.Contains("There was an error while syncing the data.", Do("toggle 4"));
+			Assert.IsNotType<LoadingPageWithMessage>(HostPlatform.TopPage);
+			Assert.False(Settings.Current.IsOfflineSupportEnabled);
+			Settings.Current.ApiEndpoint = api;
+			Do("tap OK");
+			Do("menu");
+			Do("toggle 4");
+			Assert.True(Settings.Current.IsSynced);
+			Assert.Equal(5, Local<LocalCustomer>().Count);
+		}
+
+		[Fact]
 		public void OfflineSupportFillsTheLocalTablesAndBackOnlineUploadsWhatWasSavedOffline()
 		{
 			LogInWithOfflineSupport();
