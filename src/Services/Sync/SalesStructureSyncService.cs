@@ -54,7 +54,7 @@ namespace DravaRo.Client.Services.Sync
             await RetryHelperAsync.RetryOnExceptionAsync<SQLiteException>(numberOfRetries, waitTimeBetweenRetry, async () => {
                 // The save runs synchronously inside the lambda, so its exceptions surface inside
                 // the retry.
-                ExecuteSaveSalesStructreAsync(salesStructure);
+                ExecuteSaveSalesStructure(salesStructure);
             });
         }
 
@@ -62,26 +62,26 @@ namespace DravaRo.Client.Services.Sync
         /// Drop and recreate the table, so each save fully replaces the old hierarchy and no stale
         /// items remain.
         /// </summary>
-        private void ExecuteSaveSalesStructreAsync(SalesStructureDataResponse salesStructure)
+        private void ExecuteSaveSalesStructure(SalesStructureDataResponse salesStructure)
         {
             // Drop tables
             connection.DropTable<SalesStructureItem>();
             connection.CreateTable<SalesStructureItem>();
 
             // Save data               
-            SaveSalesStructureItemsAsync(SalesStructureItemType.Segment, salesStructure.SegmentList);
+            SaveSalesStructureItems(SalesStructureItemType.Segment, salesStructure.SegmentList);
             // Every item type goes into the one table, told apart by the type passed to the
             // constructor.
-            SaveSalesStructureItemsAsync(SalesStructureItemType.Zone, salesStructure.ZoneList);
-            SaveSalesStructureItemsAsync(SalesStructureItemType.Region, salesStructure.RegionList);
-            SaveSalesStructureItemsAsync(SalesStructureItemType.Territory, salesStructure.TerritoryList);
+            SaveSalesStructureItems(SalesStructureItemType.Zone, salesStructure.ZoneList);
+            SaveSalesStructureItems(SalesStructureItemType.Region, salesStructure.RegionList);
+            SaveSalesStructureItems(SalesStructureItemType.Territory, salesStructure.TerritoryList);
         }
 
         /// <summary>
         /// Each dictionary must have "ID" and "Name" keys, and "ID" must parse as an int, or an
         /// exception is thrown; a null list throws.
         /// </summary>
-        private void SaveSalesStructureItemsAsync(SalesStructureItemType itemsType, List<Dictionary<string, string>> items)
+        private void SaveSalesStructureItems(SalesStructureItemType itemsType, List<Dictionary<string, string>> items)
         {
             var salesStructureItems = new List<SalesStructureItem>();
 
