@@ -223,7 +223,7 @@ namespace DravaRo.Client.Services.Sync
                 
             // Components go in first and only when their id is not stored yet. Existing components
             // are never updated or removed.
-            await InserCustomerExtendedDataComponentsThatDontExists(componentsToAdd);
+            await InsertCustomerExtendedDataComponentsThatDontExistAsync(componentsToAdd);
 
             var valuesToAdd = extendedDataResponse.CustomerExtendedDataValue.Select(x =>
                 new LocalCustomerExtendedDataValue
@@ -240,7 +240,7 @@ namespace DravaRo.Client.Services.Sync
 
             // Old values are matched on the (CustomerId, ComponentId) pair and deleted before
             // insert, so each pair keeps only the latest downloaded value.
-            await BatchDeleteExistingCustomerExtendedDataValues(valuesToAdd);
+            await BatchDeleteExistingCustomerExtendedDataValuesAsync(valuesToAdd);
             await connection.InsertAllAsync(valuesToAdd);
         }
 
@@ -351,7 +351,7 @@ namespace DravaRo.Client.Services.Sync
         /// Creates the table on first use. Components are compared against everything already
         /// stored, not against each other, so duplicates within one response are all inserted.
         /// </summary>
-        async Task InserCustomerExtendedDataComponentsThatDontExists(IEnumerable<LocalCustomerExtendedDataComponent> componentsToAdd)
+        async Task InsertCustomerExtendedDataComponentsThatDontExistAsync(IEnumerable<LocalCustomerExtendedDataComponent> componentsToAdd)
         {
             await connection.CreateTableAsync<LocalCustomerExtendedDataComponent>();
             var existingComponents = await connection.Table<LocalCustomerExtendedDataComponent>().ToListAsync();
@@ -378,7 +378,7 @@ namespace DravaRo.Client.Services.Sync
         /// Loads the whole value table to find the rows replaced by newValues. Cost grows with
         /// stored rows × new values.
         /// </summary>
-        async Task BatchDeleteExistingCustomerExtendedDataValues(IEnumerable<LocalCustomerExtendedDataValue> newValues)
+        async Task BatchDeleteExistingCustomerExtendedDataValuesAsync(IEnumerable<LocalCustomerExtendedDataValue> newValues)
         {
             var allValues = await connection.Table<LocalCustomerExtendedDataValue>().ToListAsync();
 

@@ -131,7 +131,7 @@ namespace DravaRo.Client.Services.Sync
             if (salesStructure != null)
             {
                 await salesStructureSyncSvc.SaveSalesStructureAsync(salesStructure);
-                await UpdateSyncStatus(SyncableItemType.SalesStructure);
+                await UpdateSyncStatusAsync(SyncableItemType.SalesStructure);
             }
         }
 
@@ -149,7 +149,7 @@ namespace DravaRo.Client.Services.Sync
             if (appResources.Any())
             {
                 await appResourcesSyncSvc.SaveAppResourcesAsync(appResources);
-                await UpdateSyncStatus(SyncableItemType.AppResources);
+                await UpdateSyncStatusAsync(SyncableItemType.AppResources);
             }
         }
 
@@ -166,7 +166,7 @@ namespace DravaRo.Client.Services.Sync
             var lookupData = await lookupDataSyncSvc.DownloadAllAsync(authToken);
             await lookupDataSyncSvc.SaveLookupDataAsync(lookupData);
             await lookupDataSyncSvc.SyncCustomerStatusTypesAsync(authToken);
-            await UpdateSyncStatus(SyncableItemType.LookupData);
+            await UpdateSyncStatusAsync(SyncableItemType.LookupData);
         }
 
         /*************************************
@@ -199,11 +199,11 @@ namespace DravaRo.Client.Services.Sync
                 // Segments are saved from the same customer list, after the customers themselves.
                 await customerSyncSvc.SaveCustomersSegmentsAsync(customers);
                 await customerSyncSvc.SaveCustomersExtendedDataAsync(customersExtendedData);
-                await UpdateSyncStatus(SyncableItemType.Customers);
+                await UpdateSyncStatusAsync(SyncableItemType.Customers);
             }
         }
 
-        public async Task<IEnumerable<LocalCustomer>> GetSyncedCustomers()
+        public async Task<IEnumerable<LocalCustomer>> GetSyncedCustomersAsync()
         {
             return await connection.Table<LocalCustomer>().ToListAsync();
         }
@@ -226,7 +226,7 @@ namespace DravaRo.Client.Services.Sync
             if (customersContacts.Any())
             {
                 await customersContactsSyncSvc.SaveCustomerContactsAsync(customersContacts);
-                await UpdateSyncStatus(SyncableItemType.CustomersContacts);
+                await UpdateSyncStatusAsync(SyncableItemType.CustomersContacts);
             }
         }
 
@@ -257,7 +257,7 @@ namespace DravaRo.Client.Services.Sync
         public async Task SyncSalesEventsAsync(string authToken)
         {
             await salesEventsSyncSvc.SyncLocalSalesEventsAsync(authToken);
-            await UpdateSyncStatus(SyncableItemType.SalesEvents);
+            await UpdateSyncStatusAsync(SyncableItemType.SalesEvents);
 
             // Cleanup errors are swallowed, so a failed cleanup never fails the sync; leftover
             // synced events stay in the table until a later run.
@@ -276,7 +276,7 @@ namespace DravaRo.Client.Services.Sync
          * Shared methods for sync status
          * 
          * ***********************************/
-        private async Task UpdateSyncStatus(SyncableItemType type)
+        private async Task UpdateSyncStatusAsync(SyncableItemType type)
         {
             // Makes sure the table exists, because ResetSyncStatusAsync or the drop methods may
             // have removed it.
