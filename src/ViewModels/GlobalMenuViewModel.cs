@@ -48,7 +48,7 @@ namespace DravaRo.Client.ViewModels
 				"TriggerOfflineDataSync",
 				async (sender) =>
 				{
-					await this.SyncOfflineData();
+					await this.SyncOfflineDataAsync();
 				},
 				null);
 
@@ -163,7 +163,7 @@ namespace DravaRo.Client.ViewModels
 
 			if (IsOfflineSupportEnabled)
 			{
-				await this.SyncOfflineData();
+				await this.SyncOfflineDataAsync();
 			}
 			else
 			{
@@ -178,7 +178,7 @@ namespace DravaRo.Client.ViewModels
 		#endregion
 
 		#region Private methods
-		private async Task SyncOfflineData()
+		private async Task SyncOfflineDataAsync()
 		{
 			if (!IsOfflineSupportEnabled)
 			{
@@ -210,7 +210,7 @@ namespace DravaRo.Client.ViewModels
 				// them.
 				await this.offlineDataSyncSvc.CreateOfflineSupportTablesAsync();
 
-				await this.OnOfflineDataSyncStarted();
+				await this.OnOfflineDataSyncStartedAsync();
 
 				await this.offlineDataSyncSvc.SyncCustomersAsync(
 					base.AuthToken,
@@ -295,7 +295,7 @@ namespace DravaRo.Client.ViewModels
 			});
 		}
 
-		private async Task OnOfflineDataSyncStarted()
+		private async Task OnOfflineDataSyncStartedAsync()
 		{
 			IsSyncing = true;
 

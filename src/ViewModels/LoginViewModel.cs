@@ -116,7 +116,7 @@ namespace DravaRo.Client.ViewModels
 						LocalResourcesManager.Instance.ClearResourcesFromMemory();
 					}
 
-                    await ProcessSuccessfulLoginResult(loginResult);
+                    await ProcessSuccessfulLoginResultAsync(loginResult);
 					await Navigation.PopModalAsync();
 				}
 				else
@@ -183,7 +183,7 @@ namespace DravaRo.Client.ViewModels
 			return await loginSvc.LoginAsync(model);
 		}
 
-		private async Task ProcessSuccessfulLoginResult(LoginResult loginResult)
+		private async Task ProcessSuccessfulLoginResultAsync(LoginResult loginResult)
 		{
             Settings.ApiEnvironment = environment.ToString().ToUpper();
 			Settings.UserIsLoggedIn = true;

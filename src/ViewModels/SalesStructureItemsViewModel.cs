@@ -60,7 +60,7 @@ namespace DravaRo.Client.ViewModels
             SalesStructureItems.Clear();
 
             // Load items.
-            var items = await LoadItemsFromLocalDb();
+            var items = await LoadItemsFromLocalDbAsync();
 
             // Convert items to menu items.
             List<DrarebexMenuItem> menuItemsToAdd = new List<DrarebexMenuItem>();
@@ -241,7 +241,7 @@ namespace DravaRo.Client.ViewModels
         /// Loads sales structure items from database by specified type.
         /// </summary>
         /// <returns>The items from local db.</returns>
-        async Task<List<SalesStructureItem>> LoadItemsFromLocalDb()
+        async Task<List<SalesStructureItem>> LoadItemsFromLocalDbAsync()
         {
             List<SalesStructureItem> items;
 
