@@ -39,9 +39,9 @@ namespace DravaRo.Client.Services.Sync
 
             // On a failed request this yields an empty list, which the save step then ignores,
             // leaving the previous local types in place.
-            var salesEvents = await this.SendAuthenticatedRequestAsync<IEnumerable<SalesEventType>>(request, authToken,
+            var salesEventTypes = await this.SendAuthenticatedRequestAsync<IEnumerable<SalesEventType>>(request, authToken,
                 Enumerable.Empty<SalesEventType>());
-            return new KeyValuePair<int, IEnumerable<SalesEventType>>(customerId, salesEvents);
+            return new KeyValuePair<int, IEnumerable<SalesEventType>>(customerId, salesEventTypes);
         }
 
         public async Task<IEnumerable<SalesEventType>> DownloadSalesEventsTypesAsync(string authToken, int selectedSegmentId)
@@ -51,8 +51,8 @@ namespace DravaRo.Client.Services.Sync
             var url = ApiEndpoint + "/API/SalesEvent/GetSalesEventTypes?SelectedSegment=-1";
             var request = new HttpRequestMessage(HttpMethod.Get, new Uri(url));
 
-            var salesEvents = await this.SendAuthenticatedRequestAsync<IEnumerable<SalesEventType>>(request, authToken, Enumerable.Empty<SalesEventType>());
-            return salesEvents.Where(salesEventType => salesEventType.SegmentId == selectedSegmentId);
+            var salesEventTypes = await this.SendAuthenticatedRequestAsync<IEnumerable<SalesEventType>>(request, authToken, Enumerable.Empty<SalesEventType>());
+            return salesEventTypes.Where(salesEventType => salesEventType.SegmentId == selectedSegmentId);
         }
 
         public async Task<IEnumerable<SalesEventAssigneeForOffline>> DownloadSalesEventsAssigneesAsync(string authToken,
@@ -92,7 +92,7 @@ namespace DravaRo.Client.Services.Sync
                 // row below.
                 if (assignee.CustomerId != null && assignee.CustomerId.Any())
                 {
-                    var customerIds =
+                    var customerAssignees =
                         assignee.CustomerId.Select(customerId =>
                             new LocalCustomerSalesEventAssignee()
                             {
@@ -100,7 +100,7 @@ namespace DravaRo.Client.Services.Sync
                                 AssigneeEmail = assignee.Email,
                                 UserID = assignee.UserID ?? 0
                             }).ToList();
-                    await connection.InsertAllAsync(customerIds);
+                    await connection.InsertAllAsync(customerAssignees);
                 }
 
                 var localAssignee = new LocalSalesEventAssignee
@@ -145,7 +145,7 @@ namespace DravaRo.Client.Services.Sync
                 foreach (var localSalesEvent in localSalesEvents)
                 {
                     //Upload salesEvent
-                    var uploaded = await UploadLocalSaleEventsAsync(authToken, localSalesEvent);
+                    var uploaded = await UploadLocalSalesEventAsync(authToken, localSalesEvent);
                     // Only events the server accepted are marked, so cleaning afterwards never
                     // removes unsent events.
                     if (uploaded)
@@ -197,10 +197,10 @@ namespace DravaRo.Client.Services.Sync
                             // Subtypes are checked only against this batch, keyed by type and
                             // subtype id together, so one subtype id can appear under different
                             // types.
-                            var existInDb = salesEventsTypesToAdd.Any(x => x.ActivityTypeId == subType.ActivityTypeId
+                            var existInBatch = salesEventsTypesToAdd.Any(x => x.ActivityTypeId == subType.ActivityTypeId
                             && x.ActivitySubTypeId == subType.ActivitySubTypeId);
 
-                            if (!existInDb)
+                            if (!existInBatch)
                             {
                                 salesEventsTypesToAdd.Add(new LocalSalesEventType()
                                 {
@@ -219,7 +219,7 @@ namespace DravaRo.Client.Services.Sync
             await connection.InsertAllAsync(salesEventsTypesToAdd);
         }
 
-        private async Task<bool> UploadLocalSaleEventsAsync(string authToken, LocalSalesEvent localSalesEvent)
+        private async Task<bool> UploadLocalSalesEventAsync(string authToken, LocalSalesEvent localSalesEvent)
         {
             var salesEvent = new SalesEventForAdding
             {
