@@ -23,8 +23,7 @@ namespace DravaRo.Client.Helpers
                 DateTime expirationDateTimeOnSession = Settings.Current.LoggedInDateTimeUtc.AddSeconds(secondsInTheCookie);
                 // The comparison is inclusive, so the exact expiry instant already counts as
                 // expired.
-                bool isExpired = DateTime.UtcNow >= expirationDateTimeOnSession;
-                return isExpired;
+                return DateTime.UtcNow >= expirationDateTimeOnSession;
             }
         }
     }

@@ -52,8 +52,7 @@ namespace DravaRo.Client.Views
                 Settings.Current.UserCouldAddCommercialSalesEvents = await DependencyService.Get<ISalesStructureService>().CheckIfUserCouldAddCommercialSalesEventsAsync();
 
                 Master = new SalesTerritoriesMenuPage(this);
-                var navigationPage = new NavigationPage(new MenuPage(UI.MenuType.Main));
-                Detail = navigationPage;
+                Detail = new NavigationPage(new MenuPage(UI.MenuType.Main));
 
                 // Unsubscribing after the first run keeps a later AppReady message from loading
                 // resources and replacing both pages again.

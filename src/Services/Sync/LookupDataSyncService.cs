@@ -28,16 +28,14 @@ namespace DravaRo.Client.Services.Sync
         {
             var endpoint = ApiEndpoint + "/API/LookUpData/GetStates";
 
-            var lookupResponse = await DownloadLookupDataAsync(LookupDataType.State, authToken, endpoint);
-            return lookupResponse;
+            return await DownloadLookupDataAsync(LookupDataType.State, authToken, endpoint);
         }
 
         public async Task<LookupDataResponse> DownloadCustomerTypesAsync(string authToken)
         {
             var endpoint = ApiEndpoint + "/API/LookUpData/GetCustomerTypes";
 
-            var lookupResponse = await DownloadLookupDataAsync(LookupDataType.CustomerType, authToken, endpoint);
-            return lookupResponse;
+            return await DownloadLookupDataAsync(LookupDataType.CustomerType, authToken, endpoint);
         }
 
         public async Task<List<StatusType>> DownloadCustomerStatusTypesAsync(string authToken)
@@ -54,16 +52,14 @@ namespace DravaRo.Client.Services.Sync
             // DownloadCommercialShopTypesAsync uses 2 for the commercial list.
             var endpoint = ApiEndpoint + "/API/LookUpData/GetShopTypes?SegmentId=1";
 
-            var lookupResponse = await DownloadLookupDataAsync(LookupDataType.CollisionShopType, authToken, endpoint);
-            return lookupResponse;
+            return await DownloadLookupDataAsync(LookupDataType.CollisionShopType, authToken, endpoint);
         }
 
         public async Task<LookupDataResponse> DownloadCommercialShopTypesAsync(string authToken)
         {
             var endpoint = ApiEndpoint + "/API/LookUpData/GetShopTypes?SegmentId=2";
 
-            var lookupResponse = await DownloadLookupDataAsync(LookupDataType.CommercialShopType, authToken, endpoint);
-            return lookupResponse;
+            return await DownloadLookupDataAsync(LookupDataType.CommercialShopType, authToken, endpoint);
         }
 
         /// <summary>
@@ -92,8 +88,7 @@ namespace DravaRo.Client.Services.Sync
                 DownloadCollisionShopTypesAsync(authToken),
                 DownloadCommercialShopTypesAsync(authToken)
             };
-			var responses = await Task.WhenAll(tasks);
-            return responses;
+			return await Task.WhenAll(tasks);
         }
 
         /// <summary>
@@ -141,12 +136,10 @@ namespace DravaRo.Client.Services.Sync
             var request = new HttpRequestMessage(HttpMethod.Get, new Uri(endpoint, UriKind.Absolute));
 
             // Data falls back to the empty list passed here as the default value.
-            var lookupDataResponse = new LookupDataResponse(type)
+            return new LookupDataResponse(type)
             {
                 Data = await SendAuthenticatedRequestAsync<List<Dictionary<string, string>>>(request, authToken, new List<Dictionary<string, string>>())
             };
-
-            return lookupDataResponse;
         }
 	}
 }
