@@ -41,7 +41,7 @@ namespace DravaRo.Client.Services
                 AppCenter.SetUserId(loginRequest.UserId);
                 loginResult = await GetLoginSucessResponseAsync(response);
             }
-            else if ((int)response.StatusCode == 400)
+            else if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
             {
                 loginResult = await HandleBadRequestResponseAsync(response);
             }
