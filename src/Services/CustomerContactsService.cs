@@ -53,14 +53,14 @@ namespace DravaRo.Client.Services
             var savedOk = false;
 
             // Success is read only from the status code; the response body is never parsed.
-            async Task ProcessResponse(HttpResponseMessage response)
+            async Task ProcessResponseAsync(HttpResponseMessage response)
             {
                 // Stays false if the callback is never invoked, so any path that skips it reports
                 // the save as failed.
                 savedOk |= response.IsSuccessStatusCode;
             }
 
-            await SendAuthenticatedRequestAsync(request, authToken, ProcessResponse, new CancellationTokenSource().Token);
+            await SendAuthenticatedRequestAsync(request, authToken, ProcessResponseAsync, new CancellationTokenSource().Token);
 
             return savedOk;
         }

@@ -35,7 +35,7 @@ namespace DravaRo.Client.Services
             Tuple<double, double> coordinates = null;
             // A non-success status throws, unlike the other searches, which fall back to an empty
             // result.
-            async Task ProcessResponse (HttpResponseMessage response)
+            async Task ProcessResponseAsync (HttpResponseMessage response)
             {
                 if (!response.IsSuccessStatusCode)
                 {
@@ -62,7 +62,7 @@ namespace DravaRo.Client.Services
                 coordinates = new Tuple<double, double>(lat, lon);
             }
 
-            await SendAuthenticatedRequestAsync(request, authToken, ProcessResponse, new CancellationTokenSource().Token);
+            await SendAuthenticatedRequestAsync(request, authToken, ProcessResponseAsync, new CancellationTokenSource().Token);
 
             return coordinates;
         }

@@ -71,7 +71,7 @@ namespace DravaRo.Client.ViewModels
         {
             // Lat and Lng must be loaded before they are copied into the request; if no position
             // is found they keep their previous values, which start at 0.
-            await LoadMapCenterCoordinates();
+            await LoadMapCenterCoordinatesAsync();
 
             var searchParams = (SearchCustomerByCoordinatesRequestModel)GetSearchParams();
             searchParams.UserLatitude = Lat;
@@ -80,7 +80,7 @@ namespace DravaRo.Client.ViewModels
             await ExecuteSearchAsync(searchParams, customerSearchSvc.SearchByMapAsync);
         }
 
-        private async Task LoadMapCenterCoordinates()
+        private async Task LoadMapCenterCoordinatesAsync()
         {
             // A selected customer takes priority, so no location lookup happens for that case.
             if (SelectedCustomer != null)
