@@ -464,20 +464,20 @@ namespace DravaRo.Client.Models
         {
             get
             {
-                string format;
+                string unit;
                 // Throws if LoggedUserCountryName is null; only "USA" in any casing switches the
                 // unit to miles.
                 if (Settings.Current.LoggedUserCountryName.Equals("USA", StringComparison.OrdinalIgnoreCase))
                 {
-                    format = "MI";
+                    unit = "MI";
                 }
                 else
                 {
-                    format = "KM";
+                    unit = "KM";
                 }
                 // Two decimals with the unit added directly, for example 12.3456 gives "12.35KM";
                 // a null distance shows as "N/A".
-                return this.Distance.HasValue ? string.Format("{0:N2}", this.Distance.Value) + format : "N/A";
+                return this.Distance.HasValue ? string.Format("{0:N2}", this.Distance.Value) + unit : "N/A";
             }
         }
         public Customer ShallowCopy()

@@ -108,7 +108,7 @@ namespace DravaRo.Client.ViewModels
                     Coordinates coordinates = new Coordinates(Lat, Lng);
                     // This flag is true only when the logged user's country name is "USA",
                     // ignoring case.
-                    var isCanada = Settings.LoggedUserCountryName.Equals("USA", StringComparison.InvariantCultureIgnoreCase);
+                    var isUsa = Settings.LoggedUserCountryName.Equals("USA", StringComparison.InvariantCultureIgnoreCase);
 
                     foreach(var localCustomer in localCustomers)
                     {
@@ -120,11 +120,11 @@ namespace DravaRo.Client.ViewModels
                         var miles = meters / 1600;
 
                         //For US we always work in miles so for US we try to get all the stores in 5 miles 
-                        if (isCanada && miles > 5)
+                        if (isUsa && miles > 5)
                             continue;
                         
                         // Other users keep the 5 km limit, which is strict: a shop at exactly 5000 m is left out.
-                        if (isCanada || kilometers < 5) // maximum distance 5 km
+                        if (isUsa || kilometers < 5) // maximum distance 5 km
                         {
                             var customer = new Customer()
                             {
@@ -149,7 +149,7 @@ namespace DravaRo.Client.ViewModels
                                 ShopValue = localCustomer.AnnualShopSales.ToString(),
                                 NumberOfTechnicians = localCustomer.NumberOfTechnicians.ToString(),
                                 Target = localCustomer.Target,
-                                Distance = Convert.ToSingle(isCanada ? miles : kilometers)
+                                Distance = Convert.ToSingle(isUsa ? miles : kilometers)
                             };
 
                             customers.Add(customer);

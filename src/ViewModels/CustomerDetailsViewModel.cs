@@ -335,13 +335,13 @@ namespace DravaRo.Client.ViewModels
 
         private async Task LoadDetailsAsync()
         {
-            CustomerDetailsResponse items = await customerDetailsSvc.GetCustomerDetailsAsync(AuthToken, CustomerID, Helpers.Settings.Current.SelectedSegmentItemId);
+            CustomerDetailsResponse details = await customerDetailsSvc.GetCustomerDetailsAsync(AuthToken, CustomerID, Helpers.Settings.Current.SelectedSegmentItemId);
 
-            if (items == null)
+            if (details == null)
                 return;
             // Select is deferred, so long.Parse runs during AddRange below. A non-numeric ID
             // throws there.
-            var actions = items.Actions.Select(a => new SwitchItem
+            var actions = details.Actions.Select(a => new SwitchItem
             {
                 ID = long.Parse(a.ID),
                 Selected = a.Selected,
@@ -349,7 +349,7 @@ namespace DravaRo.Client.ViewModels
                 IsVisible = true
             });
 
-            var segments = items.Segments.Select(a => new SwitchItem
+            var segments = details.Segments.Select(a => new SwitchItem
             {
                 ID = long.Parse(a.ID),
                 Selected = a.Selected,
@@ -362,33 +362,33 @@ namespace DravaRo.Client.ViewModels
             Customer.Segments = new ObservableRangeCollection<SwitchItem>();
             Customer.Segments.AddRange(segments);
 
-            Customer.Address = items.Address;
-            Customer.AddressId = items.AddressId;
-            Customer.PrimaryContactId = items.ContactId;
-            Customer.CustomerName = items.CustomerFirstName;
-            Customer.Name = items.CustomerFirstName;
-            Customer.CustomerFirstName = items.CustomerFirstName;
-            Customer.CustomerCountry = items.CustomerCountry;
-            Customer.CustomerCountryID = items.Country;
-            Customer.CustomerTypeName = items.CustomerTypeName;
-            Customer.CustomerTypeId = items.CustomerTypeId;
-            Customer.Status = items.Status;
-            Customer.StatusValue = items.StatusValue;
-            Customer.StatusId = items.StatusId;
-            Customer.Distributor = items.Distributors;
-            Customer.PaintLines = items.PaintLines;
-            Customer.AppType = items.AppType;
-            Customer.ApprovedCollisionTarget = items.ApprovedCollisionTarget;
-            Customer.ApprovedCommercialTarget = items.ApprovedCommercialTarget;
-            Customer.UnapprovedCollisionTarget = items.UnapprovedCollisionTarget;
-            Customer.UnapprovedCommercialTarget = items.UnapprovedCommercialTarget;
-            Customer.City = items.City;
-            Customer.Zip = items.Zip;
-            Customer.ZipExt = items.ZipExt;
-            Customer.State = items.State;
-            Customer.Latitude = items.Latitude;
-            Customer.Longitude = items.Longitude;
-            Customer.WinLossAction = items.WinLossAction;
+            Customer.Address = details.Address;
+            Customer.AddressId = details.AddressId;
+            Customer.PrimaryContactId = details.ContactId;
+            Customer.CustomerName = details.CustomerFirstName;
+            Customer.Name = details.CustomerFirstName;
+            Customer.CustomerFirstName = details.CustomerFirstName;
+            Customer.CustomerCountry = details.CustomerCountry;
+            Customer.CustomerCountryID = details.Country;
+            Customer.CustomerTypeName = details.CustomerTypeName;
+            Customer.CustomerTypeId = details.CustomerTypeId;
+            Customer.Status = details.Status;
+            Customer.StatusValue = details.StatusValue;
+            Customer.StatusId = details.StatusId;
+            Customer.Distributor = details.Distributors;
+            Customer.PaintLines = details.PaintLines;
+            Customer.AppType = details.AppType;
+            Customer.ApprovedCollisionTarget = details.ApprovedCollisionTarget;
+            Customer.ApprovedCommercialTarget = details.ApprovedCommercialTarget;
+            Customer.UnapprovedCollisionTarget = details.UnapprovedCollisionTarget;
+            Customer.UnapprovedCommercialTarget = details.UnapprovedCommercialTarget;
+            Customer.City = details.City;
+            Customer.Zip = details.Zip;
+            Customer.ZipExt = details.ZipExt;
+            Customer.State = details.State;
+            Customer.Latitude = details.Latitude;
+            Customer.Longitude = details.Longitude;
+            Customer.WinLossAction = details.WinLossAction;
         }
 
         private async Task LoadDetailsOfflineAsync()
