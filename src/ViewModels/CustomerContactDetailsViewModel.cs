@@ -19,7 +19,7 @@ namespace DravaRo.Client.ViewModels
         /// <summary>
         /// Kept in a field so the lambda can detach itself from Contact.PropertyChanged.
         /// </summary>
-        private PropertyChangedEventHandler onCustomerPropertyChanged;
+        private PropertyChangedEventHandler onContactPropertyChanged;
         private bool dataWasModified;
 
         public CustomerContactDetailsViewModel(
@@ -34,13 +34,13 @@ namespace DravaRo.Client.ViewModels
 
             // Fires once: after the first change it unsubscribes, so DataWasModified is set once
             // and not cleared here.
-            onCustomerPropertyChanged = (sender, e) =>
+            onContactPropertyChanged = (sender, e) =>
             {
                 DataWasModified = true;
-                Contact.PropertyChanged -= onCustomerPropertyChanged;
+                Contact.PropertyChanged -= onContactPropertyChanged;
             };
 
-            Contact.PropertyChanged += onCustomerPropertyChanged;
+            Contact.PropertyChanged += onContactPropertyChanged;
 
             // A ContactId of 0 marks a contact not yet saved anywhere.
             IsNewContact = contact.ContactId == 0;
