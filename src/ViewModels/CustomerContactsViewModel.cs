@@ -142,7 +142,7 @@ namespace DravaRo.Client.ViewModels
                     Where(x => x.CustomerId == customerId).ToListAsync();
             
             // Select is lazy; each enumeration builds new CustomerContact objects.
-            var contacts = localContacts.Select(x => 
+            return localContacts.Select(x => 
                 new CustomerContact(x.CustomerId) 
                 {
                     ContactId = x.Id,
@@ -152,8 +152,6 @@ namespace DravaRo.Client.ViewModels
                     Email = x.Email,
                     PrimaryContact = x.PrimaryContact
                 });
-
-            return contacts;
         }
     }
 }
