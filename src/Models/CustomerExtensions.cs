@@ -10,10 +10,10 @@ namespace DravaRo.Client.Models
             int segmentId = 0;
             switch (customerAppType)
             {
-                case CustomerAppType.Collision: segmentId = 1; break;
-                case CustomerAppType.Commercial: segmentId = 2; break;
+                case CustomerAppType.Collision: segmentId = ApplicationSegment.Prospective; break;
+                case CustomerAppType.Commercial: segmentId = ApplicationSegment.CommercialAllDRAREBEX; break;
                 // Any other app type falls back to segment 1, the same as Collision.
-                default: segmentId = 1; break;
+                default: segmentId = ApplicationSegment.Prospective; break;
             }
             return segmentId;
         }
