@@ -101,7 +101,7 @@ namespace DravaRo.Client.ViewModels
         /// values. A field that comes back empty keeps its current typed value. The snapshot is
         /// taken only after parsing, so it matches what the page shows.
         /// </summary>
-        public async System.Threading.Tasks.Task GetSalesEventsExtendedData()
+        public async System.Threading.Tasks.Task GetSalesEventsExtendedDataAsync()
         {
             IsBusy = true;
 

@@ -26,7 +26,7 @@ namespace DravaRo.Client.ViewModels
 			ActivityTypeDescription = activityTypeDescription;
 			CustomerId = customerId;
 
-			SaveSurveyCommand = new Command(async () => await ExecuteSaveSurveyCommand());
+			SaveSurveyCommand = new Command(async () => await ExecuteSaveSurveyCommandAsync());
 			Title = LocalResourcesManager.Instance.GetString("YesNoSurveyQuestions");
 			SubmitButtonText = LocalResourcesManager.Instance.GetString("Submit");
 		}
@@ -67,7 +67,7 @@ namespace DravaRo.Client.ViewModels
 			}
 		}
 
-		private async Task ExecuteSaveSurveyCommand()
+		private async Task ExecuteSaveSurveyCommandAsync()
 		{
 			if (IsBusy)
 			{

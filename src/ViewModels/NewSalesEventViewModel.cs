@@ -46,7 +46,7 @@ namespace DravaRo.Client.ViewModels
 		base(navigation)
 		{
 			salesEventCreationSvc = DependencyService.Get<ISalesEventCreationService>();
-			SaveSalesEventCommand = new Command(async () => await ExecuteSaveSalesEventCommand());
+			SaveSalesEventCommand = new Command(async () => await ExecuteSaveSalesEventCommandAsync());
 
 			NewSalesEvent = salesEvent;
 			Customer = customer;
@@ -148,7 +148,7 @@ namespace DravaRo.Client.ViewModels
 
 		public ObservableRangeCollection<SalesEventAssignee> SelectedAsignees { get; set; }
 
-		private async Task ExecuteSaveSalesEventCommand()
+		private async Task ExecuteSaveSalesEventCommandAsync()
 		{
 			if (!SalesEventIsValid())
 			{

@@ -57,7 +57,7 @@ namespace DravaRo.Client.ViewModels
             MessagingCenter.Subscribe<NewSalesEventViewModel, SalesEventForAdding>(
                 this,
                 "SalesEventAdded",
-                async (sender, salesEventAdded) => await this.OnSalesEventAdded());
+                async (sender, salesEventAdded) => await this.OnSalesEventAddedAsync());
         }
 
         public Customer Customer { get; set; }
@@ -233,7 +233,7 @@ namespace DravaRo.Client.ViewModels
             }
         }
 
-        private async Task OnSalesEventAdded()
+        private async Task OnSalesEventAddedAsync()
         {
             // A "SalesEventAdded" message that arrives while a load is running is dropped, not
             // queued.

@@ -50,7 +50,7 @@ namespace DravaRo.Client.Views.SalesEvents
 
             if (vm.SalesEventExtended == null)
             {
-                await vm.GetSalesEventsExtendedData();
+                await vm.GetSalesEventsExtendedDataAsync();
                 // The download failed: there is no event to show.
                 if (vm.SalesEventExtended == null)
                     return;
