@@ -137,13 +137,13 @@ namespace DravaRo.Client.ViewModels
             return DateTime.ParseExact(date, format, CultureInfo.InvariantCulture);
         }
 
-        TimeSpan ParseStringToTimeSpan(string date)
+        TimeSpan ParseStringToTimeSpan(string time)
         {
             // An empty string gives TimeSpan.MinValue rather than zero, so midnight is not
             // mistaken for a missing time.
-            if (string.IsNullOrEmpty(date)) return TimeSpan.MinValue;
+            if (string.IsNullOrEmpty(time)) return TimeSpan.MinValue;
 
-            return DateTime.Parse(date).TimeOfDay;
+            return DateTime.Parse(time).TimeOfDay;
         }
 
         bool dataWasModified = false;
@@ -423,14 +423,14 @@ namespace DravaRo.Client.ViewModels
             if (owner != null)
                 assigneesToReturn.Add(new SalesEventAssignee { Email = owner.Email, FullName = owner.FullName });
 
-            const string why = 
+            const string query = 
                 "SELECT LocalSalesEventAssignee.* " +
                 "FROM LocalSalesEventAssignee " +
                 "INNER JOIN LocalCustomerSalesEventAssignee ON LocalSalesEventAssignee.Email = LocalCustomerSalesEventAssignee.AssigneeEmail " +
                 "WHERE LocalCustomerSalesEventAssignee.CustomerId = ?";
 
             // The customer ID is passed as a query parameter, not joined into the SQL text.
-            var assigneesForCustomer = await cnn.QueryAsync<LocalSalesEventAssignee>(why, SalesEventExtended.CustomerID);
+            var assigneesForCustomer = await cnn.QueryAsync<LocalSalesEventAssignee>(query, SalesEventExtended.CustomerID);
 
             if (assigneesForCustomer != null && assigneesForCustomer.Any())
             {
