@@ -157,7 +157,7 @@ namespace DravaRo.Client.ViewModels
             var salesEvents = await this.salesEventsSvc.GetSalesEventsAsync(
                 this.AuthToken,
                 this.Customer.ID,
-                (int)App.SelectedSegment);
+                App.SelectedSegment);
 
             if (salesEvents.Any())
             {
@@ -175,7 +175,7 @@ namespace DravaRo.Client.ViewModels
             var salesEventsTypes = await this.salesEventsSvc.GetSalesEventsTypesAsync(
                 this.AuthToken,
                 this.Customer.ID,
-                (int)App.SelectedSegment,
+                App.SelectedSegment,
                 Helpers.Settings.Current.SelectedSegmentItemId);
 
             // An empty server result leaves the previous types untouched rather than clearing
