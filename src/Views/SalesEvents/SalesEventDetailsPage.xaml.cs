@@ -73,7 +73,7 @@ namespace DravaRo.Client.Views.SalesEvents
             AssigneesTableSection.Clear();
             // EventStatus must parse as an integer, or this throws. Status 1 counts as open, and
             // only open events get tappable assignee cells.
-            var isOpen = int.Parse(vm.SalesEvent.EventStatus) == 1;
+            var isOpen = int.Parse(vm.SalesEvent.EventStatus) == (int)SalesEventForAdding.Status.Open;
 
             // The switches are filled only on the first tap of an assignee cell. Until then
             // SelectedAssignees keeps whatever the view model already holds.
