@@ -244,8 +244,6 @@ namespace DravaRo.Client.Views.SalesEvents
 
         private void AddEditableFormItems()
         {
-            var parentSection = editSalesEventForm;
-
             var editSalesEventFormSection = new TableSection
             {
                 CellFactory.GetLocalizedReadOnlyCell("ActivityType", vm.SalesEvent.ActivityTypeName, handleCellTaps: false),
@@ -262,7 +260,7 @@ namespace DravaRo.Client.Views.SalesEvents
             };
 
             // Adding a TableSection appends its cells rather than nesting a section.
-            parentSection.Add(editSalesEventFormSection);
+            editSalesEventForm.Add(editSalesEventFormSection);
         }
 
         private void AddReadOnlyFormItems()
