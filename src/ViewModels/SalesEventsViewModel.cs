@@ -57,7 +57,7 @@ namespace DravaRo.Client.ViewModels
             MessagingCenter.Subscribe<NewSalesEventViewModel, SalesEventForAdding>(
                 this,
                 "SalesEventAdded",
-                async (sender, salesEventAdded) => await this.OnSalesEventAdded());
+                async (sender, salesEventAdded) => await this.OnSalesEventAddedAsync());
         }
 
         public Customer Customer { get; set; }
@@ -157,7 +157,7 @@ namespace DravaRo.Client.ViewModels
             var salesEvents = await this.salesEventsSvc.GetSalesEventsAsync(
                 this.AuthToken,
                 this.Customer.ID,
-                (int)App.SelectedSegment);
+                App.SelectedSegment);
 
             if (salesEvents.Any())
             {
@@ -175,7 +175,7 @@ namespace DravaRo.Client.ViewModels
             var salesEventsTypes = await this.salesEventsSvc.GetSalesEventsTypesAsync(
                 this.AuthToken,
                 this.Customer.ID,
-                (int)App.SelectedSegment,
+                App.SelectedSegment,
                 Helpers.Settings.Current.SelectedSegmentItemId);
 
             // An empty server result leaves the previous types untouched rather than clearing
@@ -233,7 +233,7 @@ namespace DravaRo.Client.ViewModels
             }
         }
 
-        private async Task OnSalesEventAdded()
+        private async Task OnSalesEventAddedAsync()
         {
             // A "SalesEventAdded" message that arrives while a load is running is dropped, not
             // queued.

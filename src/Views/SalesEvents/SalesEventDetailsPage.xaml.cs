@@ -50,7 +50,7 @@ namespace DravaRo.Client.Views.SalesEvents
 
             if (vm.SalesEventExtended == null)
             {
-                await vm.GetSalesEventsExtendedData();
+                await vm.GetSalesEventsExtendedDataAsync();
                 // The download failed: there is no event to show.
                 if (vm.SalesEventExtended == null)
                     return;
@@ -73,7 +73,7 @@ namespace DravaRo.Client.Views.SalesEvents
             AssigneesTableSection.Clear();
             // EventStatus must parse as an integer, or this throws. Status 1 counts as open, and
             // only open events get tappable assignee cells.
-            var isOpen = int.Parse(vm.SalesEvent.EventStatus) == 1;
+            var isOpen = int.Parse(vm.SalesEvent.EventStatus) == (int)SalesEventForAdding.Status.Open;
 
             // The switches are filled only on the first tap of an assignee cell. Until then
             // SelectedAssignees keeps whatever the view model already holds.
@@ -244,8 +244,6 @@ namespace DravaRo.Client.Views.SalesEvents
 
         private void AddEditableFormItems()
         {
-            var parentSection = editSalesEventForm;
-
             var editSalesEventFormSection = new TableSection
             {
                 CellFactory.GetLocalizedReadOnlyCell("ActivityType", vm.SalesEvent.ActivityTypeName, handleCellTaps: false),
@@ -262,7 +260,7 @@ namespace DravaRo.Client.Views.SalesEvents
             };
 
             // Adding a TableSection appends its cells rather than nesting a section.
-            parentSection.Add(editSalesEventFormSection);
+            editSalesEventForm.Add(editSalesEventFormSection);
         }
 
         private void AddReadOnlyFormItems()
