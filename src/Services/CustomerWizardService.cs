@@ -14,7 +14,7 @@ namespace DravaRo.Client.Services
 {
     public class CustomerWizardService : BaseService, ICustomerWizardService 
     {
-        public Task<CustomerWizardDataResponse> GetCustomerWizardBaseData(string authToken)
+        public Task<CustomerWizardDataResponse> GetCustomerWizardBaseDataAsync(string authToken)
         {
             var endpointUrl = $"{ApiEndpoint}/API/CustomerWizard/GetCustomerWizardData";
 
@@ -24,7 +24,7 @@ namespace DravaRo.Client.Services
             return SendAuthenticatedRequestAsync(request, authToken, (CustomerWizardDataResponse)null);
         }
 
-        public Task<List<DistributorsResponse>> GetDistributorsByTerritory(string authToken, long territoryID)
+        public Task<List<DistributorsResponse>> GetDistributorsByTerritoryAsync(string authToken, long territoryID)
         {
             // Both distributor lookups share this endpoint and differ only in the query parameter
             // sent.
@@ -37,7 +37,7 @@ namespace DravaRo.Client.Services
             return SendAuthenticatedRequestAsync(request, authToken, (List<DistributorsResponse>)null);
         }
 
-        public Task<List<DistributorsResponse>> GetDistributorsByCustomer(string authToken, long customerID)
+        public Task<List<DistributorsResponse>> GetDistributorsByCustomerAsync(string authToken, long customerID)
         {
             var endpointUrl = $"{ApiEndpoint}/API/CustomerWizard/GetDistributors";
 
@@ -48,7 +48,7 @@ namespace DravaRo.Client.Services
             return SendAuthenticatedRequestAsync(request, authToken, (List<DistributorsResponse>)null);
         }
 
-        public Task<DuplicatedCustomersResponse> GetDuplicatedCustomerCount(DuplicatedCustomerRequest requestData, CancellationToken cancellationToken)
+        public Task<DuplicatedCustomersResponse> GetDuplicatedCustomerCountAsync(DuplicatedCustomerRequest requestData, CancellationToken cancellationToken)
         {
             var endpointUrl = $"{ApiEndpoint}/API/CustomerWizard/GetDuplicateCustomers";
 
@@ -61,7 +61,7 @@ namespace DravaRo.Client.Services
             return SendAuthenticatedRequestAsync(request, requestData.AuthToken, (DuplicatedCustomersResponse)null, cancellationToken);
         }
 
-        public Task<SaveCustomerWizardDataResponse> SubmitCustomerWizardData(SaveCustomerWizardData requestData)
+        public Task<SaveCustomerWizardDataResponse> SubmitCustomerWizardDataAsync(SaveCustomerWizardData requestData)
         {
             var endpointUrl = $"{ApiEndpoint}/API/CustomerWizard/SaveCustomerWizardData";
 
@@ -74,7 +74,7 @@ namespace DravaRo.Client.Services
             return SendAuthenticatedRequestAsync(request, requestData.AuthToken, (SaveCustomerWizardDataResponse)null);
         }
 
-        public Task<SaveCustomerWizardDataResponse> SubmitCustomerWinLossWizardData(SaveCustomerWonLossWizardData requestData)
+        public Task<SaveCustomerWizardDataResponse> SubmitCustomerWinLossWizardDataAsync(SaveCustomerWonLossWizardData requestData)
         {
             // Won/lost data is posted to the same save endpoint as a new customer; the request
             // model alone tells the two apart.
@@ -87,7 +87,7 @@ namespace DravaRo.Client.Services
             return SendAuthenticatedRequestAsync(request, requestData.AuthToken, (SaveCustomerWizardDataResponse)null);
         }
 
-        public Task<CustomerWinLossWizardDataResponse> GetCustomerWinLossWizardData(string authToken, int customerID, int SegmentID)
+        public Task<CustomerWinLossWizardDataResponse> GetCustomerWinLossWizardDataAsync(string authToken, int customerID, int SegmentID)
         {
             var endpointUrl = $"{ApiEndpoint}/API/CustomerWizard/GetCustomerWinLossWizardData";
 
@@ -98,7 +98,7 @@ namespace DravaRo.Client.Services
             return SendAuthenticatedRequestAsync(request, authToken, (CustomerWinLossWizardDataResponse)null);
         }
 
-        public async Task<bool> IsValidValueAddedTaxFormat(string authToken, string vatID)
+        public async Task<bool> IsValidValueAddedTaxFormatAsync(string authToken, string vatID)
         {
             // vatID is escaped, so characters such as '&' or '#' stay part of the value.
             var endpointUrl = $"{ApiEndpoint}/API/CustomerWizard/IsValidValueAddedTaxFormat?VatID={Uri.EscapeDataString(vatID)}";

@@ -9,13 +9,13 @@ namespace DravaRo.Client.Services
 {
     public interface ICustomerWizardService
     {
-        Task<CustomerWizardDataResponse> GetCustomerWizardBaseData(string authToken);
-        Task<List<DistributorsResponse>> GetDistributorsByTerritory(string authToken, long territoryID);
-        Task<List<DistributorsResponse>> GetDistributorsByCustomer(string authToken, long customerID);
-        Task<DuplicatedCustomersResponse> GetDuplicatedCustomerCount(DuplicatedCustomerRequest requestData, CancellationToken cancellationToken);
-        Task<SaveCustomerWizardDataResponse> SubmitCustomerWizardData(SaveCustomerWizardData requestData);
-        Task<SaveCustomerWizardDataResponse> SubmitCustomerWinLossWizardData(SaveCustomerWonLossWizardData requestData);
-        Task<CustomerWinLossWizardDataResponse> GetCustomerWinLossWizardData(string authToken, int customerID, int SegmentID);
-        Task<bool> IsValidValueAddedTaxFormat(string authToken, string vatID);
+        Task<CustomerWizardDataResponse> GetCustomerWizardBaseDataAsync(string authToken);
+        Task<List<DistributorsResponse>> GetDistributorsByTerritoryAsync(string authToken, long territoryID);
+        Task<List<DistributorsResponse>> GetDistributorsByCustomerAsync(string authToken, long customerID);
+        Task<DuplicatedCustomersResponse> GetDuplicatedCustomerCountAsync(DuplicatedCustomerRequest requestData, CancellationToken cancellationToken);
+        Task<SaveCustomerWizardDataResponse> SubmitCustomerWizardDataAsync(SaveCustomerWizardData requestData);
+        Task<SaveCustomerWizardDataResponse> SubmitCustomerWinLossWizardDataAsync(SaveCustomerWonLossWizardData requestData);
+        Task<CustomerWinLossWizardDataResponse> GetCustomerWinLossWizardDataAsync(string authToken, int customerID, int SegmentID);
+        Task<bool> IsValidValueAddedTaxFormatAsync(string authToken, string vatID);
     }
 }

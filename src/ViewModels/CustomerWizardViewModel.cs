@@ -304,7 +304,7 @@ namespace DravaRo.Client.ViewModels
         {
             // This assumes the service returns a non-null result; Populate and DistributorRequired
             // are read from it without a check.
-            CustomerWizardData = await _customerWizardService.GetCustomerWizardBaseData(AuthToken);
+            CustomerWizardData = await _customerWizardService.GetCustomerWizardBaseDataAsync(AuthToken);
 
             Demographics.Populate(CustomerWizardData);
             Addresses.Populate(CustomerWizardData);
@@ -326,7 +326,7 @@ namespace DravaRo.Client.ViewModels
             // The distributor picker stays disabled until a response arrives. On a null response
             // it is left disabled and holds only the empty item.
             Distributor.DistributorEnabled = false;
-            var response = await _customerWizardService.GetDistributorsByTerritory(AuthToken, collistionTerritoryID);
+            var response = await _customerWizardService.GetDistributorsByTerritoryAsync(AuthToken, collistionTerritoryID);
             if (response == null) { Distributor.DistributorPicker.Items.Clear(); Distributor.DistributorPicker.Items.Add(DropdownItem.EmptyItem); return false; }
             Distributor.DistributorPicker.Items.Clear();
             Distributor.Populate(response);
@@ -419,7 +419,7 @@ namespace DravaRo.Client.ViewModels
                 return true;
             if (ExtendedData.ValueAddedTaxID.Value == null || string.IsNullOrEmpty(ExtendedData.ValueAddedTaxID.Value))
                 return true;
-            return await _customerWizardService.IsValidValueAddedTaxFormat(AuthToken, ExtendedData.ValueAddedTaxID.Value);
+            return await _customerWizardService.IsValidValueAddedTaxFormatAsync(AuthToken, ExtendedData.ValueAddedTaxID.Value);
         }
 
         public async Task<bool> Send()
@@ -449,7 +449,7 @@ namespace DravaRo.Client.ViewModels
             try
             {
                 // NOTE: The body of the request does not have the `AuthToken` as a member of the object.
-                saveResponse = await _customerWizardService.SubmitCustomerWizardData(saveRequest);
+                saveResponse = await _customerWizardService.SubmitCustomerWizardDataAsync(saveRequest);
             }
             catch (HttpRequestException requestException)
             {
@@ -608,7 +608,7 @@ namespace DravaRo.Client.ViewModels
             DuplicatedCustomersResponse duplicatedResponse = null;
             try
             {
-                duplicatedResponse       = await _customerWizardService.GetDuplicatedCustomerCount(duplicatedCustomer, _cancellationSource.Token);
+                duplicatedResponse       = await _customerWizardService.GetDuplicatedCustomerCountAsync(duplicatedCustomer, _cancellationSource.Token);
             }
             catch (Exception e)
             {

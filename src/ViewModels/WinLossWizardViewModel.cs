@@ -216,8 +216,8 @@ namespace DravaRo.Client.ViewModels
         public async Task<bool> GetData()
         {
             ExtendedData = new CustomerWizard.ExtendedData();
-            data = await _customerWizardService.GetCustomerWinLossWizardData(AuthToken, CustomerID, SelectedSegmentID);
-            distributorsData = await _customerWizardService.GetDistributorsByCustomer(AuthToken, CustomerID);
+            data = await _customerWizardService.GetCustomerWinLossWizardDataAsync(AuthToken, CustomerID, SelectedSegmentID);
+            distributorsData = await _customerWizardService.GetDistributorsByCustomerAsync(AuthToken, CustomerID);
             // A WinLossType of 1 means Win; any other value is treated as Loss.
             IsWinForm = data.WinLossType == 1;
             SetData();
@@ -776,7 +776,7 @@ namespace DravaRo.Client.ViewModels
 
             try
             {
-                saveResponse = await _customerWizardService.SubmitCustomerWinLossWizardData(request);
+                saveResponse = await _customerWizardService.SubmitCustomerWinLossWizardDataAsync(request);
             }
             catch (HttpRequestException hre)
             {
