@@ -387,8 +387,8 @@ namespace DravaRo.Client.ViewModels
         public ICommand SendCommand
         {
             // Each read of SendCommand builds a new Command, and nothing stops a second tap from
-            // calling Send again before the first call finishes.
-            get { return new Command(async () => await Send()); }
+            // calling SendAsync again before the first call finishes.
+            get { return new Command(async () => await SendAsync()); }
         }
 
         public bool Validate()
@@ -411,7 +411,7 @@ namespace DravaRo.Client.ViewModels
                 Distributor.Validate();
         }
 
-        private async Task<bool> VatCheck()
+        private async Task<bool> VatCheckAsync()
         {
             // VAT format is checked only when the field is visible and not empty; otherwise the
             // check counts as passed without calling the server.
@@ -422,7 +422,7 @@ namespace DravaRo.Client.ViewModels
             return await _customerWizardService.IsValidValueAddedTaxFormatAsync(AuthToken, ExtendedData.ValueAddedTaxID.Value);
         }
 
-        public async Task<bool> Send()
+        public async Task<bool> SendAsync()
         {
             // Both checks must pass: Validate() runs the per-section rules, while IsValid is a
             // separate flag set from outside this class and only read here.
@@ -434,7 +434,7 @@ namespace DravaRo.Client.ViewModels
             IsBusy = true;
 
             // On a VAT failure the form is unlocked again so the user can correct the value.
-            if (!await VatCheck())
+            if (!await VatCheckAsync())
             {
                 IsFormEnabled = true;
                 IsBusy = false;

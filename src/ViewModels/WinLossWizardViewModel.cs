@@ -22,8 +22,8 @@ using Xamarin.Forms;
 namespace DravaRo.Client.ViewModels
 {
     /// <summary>
-    /// Screen model for recording that a customer was won from, or lost to, a competitor. GetData
-    /// must finish before the pickers, the paint lines table or Send are used, because they are all
+    /// Screen model for recording that a customer was won from, or lost to, a competitor. GetDataAsync
+    /// must finish before the pickers, the paint lines table or SendAsync are used, because they are all
     /// built from the loaded data.
     /// </summary>
     public class WinLossWizardViewModel : ViewModelBase
@@ -156,7 +156,7 @@ namespace DravaRo.Client.ViewModels
             set => SetProperty(ref _paintLinesTable, value);
         }
 
-        public ICommand SendCommand => new Xamarin.Forms.Command(async () => await Send());
+        public ICommand SendCommand => new Xamarin.Forms.Command(async () => await SendAsync());
 
         private List<long> OtherReasonIDs => new List<long>
         {
@@ -213,7 +213,7 @@ namespace DravaRo.Client.ViewModels
         /// Validation rules come after the defaults so the first Validate checks the pre-filled
         /// values.
         /// </summary>
-        public async Task<bool> GetData()
+        public async Task<bool> GetDataAsync()
         {
             ExtendedData = new CustomerWizard.ExtendedData();
             data = await _customerWizardService.GetCustomerWinLossWizardDataAsync(AuthToken, CustomerID, SelectedSegmentID);
@@ -431,7 +431,7 @@ namespace DravaRo.Client.ViewModels
         /// <summary>
         /// Builds a two-column grid with one row per relationship: the name on the left and a
         /// switch on the right. The switch is bound two-way to Selected, so toggling it changes the
-        /// SwitchItem that Send reads.
+        /// SwitchItem that SendAsync reads.
         /// </summary>
         internal void SetRelationshipsTable(Grid relationshipCustomers)
         {
@@ -754,7 +754,7 @@ namespace DravaRo.Client.ViewModels
         /// Returns false without sending when any check fails. The form stays disabled after the
         /// call; only IsBusy is reset, by the finally block.
         /// </summary>
-        public async Task<bool> Send()
+        public async Task<bool> SendAsync()
         {
 
             Validate();

@@ -203,7 +203,7 @@ namespace DravaRo.Client.Views
             }
             firstLoad = false;
 
-            await vm.GetData();
+            await vm.GetDataAsync();
             // Populate must come before the switches are added, as both loops read the lists it
             // fills.
             vm.ExtendedData.Populate(vm.data);
