@@ -321,12 +321,12 @@ namespace DravaRo.Client.ViewModels
             return true;
         }
 
-        public async Task<bool> GetDistributorsAsync(long collistionTerritoryID)
+        public async Task<bool> GetDistributorsAsync(long collisionTerritoryID)
         {
             // The distributor picker stays disabled until a response arrives. On a null response
             // it is left disabled and holds only the empty item.
             Distributor.DistributorEnabled = false;
-            var response = await _customerWizardService.GetDistributorsByTerritoryAsync(AuthToken, collistionTerritoryID);
+            var response = await _customerWizardService.GetDistributorsByTerritoryAsync(AuthToken, collisionTerritoryID);
             if (response == null) { Distributor.DistributorPicker.Items.Clear(); Distributor.DistributorPicker.Items.Add(DropdownItem.EmptyItem); return false; }
             Distributor.DistributorPicker.Items.Clear();
             Distributor.Populate(response);

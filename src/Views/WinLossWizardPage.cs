@@ -116,13 +116,13 @@ namespace DravaRo.Client.Views
                 return;
             }
 
-            var childrelCount = switches.Children.Count;
-            if (childrelCount < 1)
+            var childrenCount = switches.Children.Count;
+            if (childrenCount < 1)
             {
                 return;
             }
 
-            int i = childrelCount;
+            int i = childrenCount;
             // Walks backwards so RemoveAt does not shift children not yet visited; with five
             // children it checks indexes 4 down to 0.
             while (i-- > 0)
@@ -152,19 +152,19 @@ namespace DravaRo.Client.Views
             };
             Grid.SetColumn(label, 0);
 
-            var siwtchElement = new Switch
+            var switchElement = new Switch
             {
                 BindingContext = switchItem,
                 HorizontalOptions = LayoutOptions.End,
                 Margin = new Thickness(0, 0, 20, 0),
                 IsEnabled = switchItem.Enabled
             };
-            Grid.SetColumn(siwtchElement, 1);
+            Grid.SetColumn(switchElement, 1);
 
             // Two-way binding writes the toggle into Selected before Toggled fires, so the handler
             // below reads the new state.
-            siwtchElement.SetBinding(Switch.IsToggledProperty, "Selected", BindingMode.TwoWay);
-            siwtchElement.Toggled += (sender, e) =>
+            switchElement.SetBinding(Switch.IsToggledProperty, "Selected", BindingMode.TwoWay);
+            switchElement.Toggled += (sender, e) =>
             {
                 // The dependency list is rebuilt before components are evaluated, since evaluation
                 // reads it.
@@ -190,7 +190,7 @@ namespace DravaRo.Client.Views
             };
 
             viewGrid.Children.Add(label);
-            viewGrid.Children.Add(siwtchElement);
+            viewGrid.Children.Add(switchElement);
 
             return viewGrid;
         }
