@@ -49,13 +49,13 @@ namespace DravaRo.Client.Helpers.DependencyRules
         /// </summary>
         private bool AndOperator(List<string> data, int currentindex)
         {
-            int Index = currentindex + 1;
+            int nextIndex = currentindex + 1;
             if (ConditionType == "EQUALS")
             {
-                if (Values.Count > Index)
+                if (Values.Count > nextIndex)
                 {
                     // The && stops at the first failing value, so later values are not checked.
-                    return data.Contains(Values[currentindex]) && AndOperator(data, Index);
+                    return data.Contains(Values[currentindex]) && AndOperator(data, nextIndex);
                 }
                 else
                 {
@@ -64,9 +64,9 @@ namespace DravaRo.Client.Helpers.DependencyRules
             }
             else if (ConditionType == "NOTEQUALS")
             {
-                if (Values.Count > Index)
+                if (Values.Count > nextIndex)
                 {
-                    return !data.Contains(Values[currentindex]) && AndOperator(data, Index);
+                    return !data.Contains(Values[currentindex]) && AndOperator(data, nextIndex);
                 }
                 else
                 {
@@ -82,12 +82,12 @@ namespace DravaRo.Client.Helpers.DependencyRules
         /// </summary>
         private bool OrOperator(List<string> data, int currentindex)
         {
-            int Index = currentindex + 1;
+            int nextIndex = currentindex + 1;
             if (ConditionType == "EQUALS")
             {
-                if (Values.Count > Index)
+                if (Values.Count > nextIndex)
                 {
-                    return data.Contains(Values[currentindex]) || OrOperator(data, Index);
+                    return data.Contains(Values[currentindex]) || OrOperator(data, nextIndex);
                 }
                 else
                 {
@@ -96,9 +96,9 @@ namespace DravaRo.Client.Helpers.DependencyRules
             }
             else if (ConditionType == "NOTEQUALS")
             {
-                if (Values.Count > Index)
+                if (Values.Count > nextIndex)
                 {
-                    return !data.Contains(Values[currentindex]) || OrOperator(data, Index);
+                    return !data.Contains(Values[currentindex]) || OrOperator(data, nextIndex);
                 }
                 else
                 {

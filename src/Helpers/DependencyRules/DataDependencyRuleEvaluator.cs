@@ -18,10 +18,10 @@ namespace DravaRo.Client.Helpers.DependencyRules
         {
             if(RuleSetGroups.Count > 0)
             {
-                var ruleset = RuleSetGroups.Where(x => x.RuleType == ruletype).FirstOrDefault();
-                if(ruleset != null)
+                var ruleSetGroup = RuleSetGroups.Where(x => x.RuleType == ruletype).FirstOrDefault();
+                if(ruleSetGroup != null)
                 {
-                    return ruleset.Evaluate(data);
+                    return ruleSetGroup.Evaluate(data);
                 }
             }
             return false;

@@ -30,10 +30,10 @@ namespace DravaRo.Client.Helpers.DependencyRules
         /// </summary>
         private bool AndOperator(Dictionary<string, List<string>> data, int currentindex)
         {
-            int Index = currentindex + 1;
-            if (Rules.Count > Index)
+            int nextIndex = currentindex + 1;
+            if (Rules.Count > nextIndex)
             {
-                return Rules[currentindex].Evaluate(data) && AndOperator(data, Index);
+                return Rules[currentindex].Evaluate(data) && AndOperator(data, nextIndex);
             }
             else
             {
@@ -46,10 +46,10 @@ namespace DravaRo.Client.Helpers.DependencyRules
         /// </summary>
         private bool OrOperator(Dictionary<string, List<string>> data, int currentindex)
         {
-            int Index = currentindex + 1;
-            if (Rules.Count > Index)
+            int nextIndex = currentindex + 1;
+            if (Rules.Count > nextIndex)
             {
-                return Rules[currentindex].Evaluate(data) || OrOperator(data, Index);
+                return Rules[currentindex].Evaluate(data) || OrOperator(data, nextIndex);
             }
             else
             {
