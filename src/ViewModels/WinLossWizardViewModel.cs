@@ -548,9 +548,9 @@ namespace DravaRo.Client.ViewModels
             // the brand never lists the same ID twice.
             if (brandToBeAddedTo.Lines.Any(l => l.ID == line.Id))
             {
-                var pointOfAddition = brandToBeAddedTo.Lines.First(l => l.ID == line.Id);
-                _tableLineOnHold = pointOfAddition;
-                brandToBeAddedTo.Lines.Remove(pointOfAddition);
+                var existingLine = brandToBeAddedTo.Lines.First(l => l.ID == line.Id);
+                _tableLineOnHold = existingLine;
+                brandToBeAddedTo.Lines.Remove(existingLine);
             }
 
             brandToBeAddedTo.Lines.Add(new PaintLinesLine()

@@ -519,7 +519,7 @@ namespace DravaRo.Client.Models.UI
                     row++;
                 }
 
-                var addLine = new BoxView
+                var separator = new BoxView
                 {
                     BackgroundColor = Color.DarkGray,
                     HeightRequest = 2,
@@ -572,7 +572,7 @@ namespace DravaRo.Client.Models.UI
                     Navigation.PushAsync(view);
                 };
                 saveLabel.GestureRecognizers.Add(saveTap);
-                grid.Children.Add(addLine, 0, row);
+                grid.Children.Add(separator, 0, row);
                 Grid.SetColumnSpan(grid.Children[grid.Children.Count - 1], 3);
                 // The separator and the add-line label share one row and span all three columns,
                 // with the separator drawn at its bottom edge.

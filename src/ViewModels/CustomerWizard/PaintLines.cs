@@ -114,14 +114,14 @@ namespace DravaRo.Client.ViewModels.CustomerWizard
 
 			LinesPicker.IsVisible = false;
 
-			foreach (var lines in data.PaintLines.Brands)
+			foreach (var brand in data.PaintLines.Brands)
 			{
-				if (ManufacturersPicker.SelectedItem.ID == lines.ManufactureId)
+				if (ManufacturersPicker.SelectedItem.ID == brand.ManufactureId)
 				{
 					BrandsPicker.Items.Add(new DropdownItem
 					{
-						ID = lines.Id,
-						Name = lines.Name
+						ID = brand.Id,
+						Name = brand.Name
 					});
 				}
 			}
@@ -145,14 +145,14 @@ namespace DravaRo.Client.ViewModels.CustomerWizard
         {
 			LinesPicker.Items.Clear();
 
-			foreach (var lines in data.PaintLines.Lines)
+			foreach (var line in data.PaintLines.Lines)
 			{
-				if (BrandsPicker.SelectedItem.ID == lines.BrandId)
+				if (BrandsPicker.SelectedItem.ID == line.BrandId)
 				{
 					LinesPicker.Items.Add(new DropdownItem
 					{
-						ID = lines.Id,
-						Name = lines.Name
+						ID = line.Id,
+						Name = line.Name
 					});
 
 				}

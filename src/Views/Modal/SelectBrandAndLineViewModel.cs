@@ -41,7 +41,7 @@ namespace DravaRo.Client.Views.Modal
 
         internal void ShowLinesSelector(PaintLinesTableItem brandTableItem)
         {
-            var listRecent = new ObservableCollection<PaintLinesTableItem>
+            var lineItems = new ObservableCollection<PaintLinesTableItem>
             {
                 brandTableItem
             };
@@ -54,7 +54,7 @@ namespace DravaRo.Client.Views.Modal
                 {
                     return;
                 }
-                listRecent.Add(new PaintLinesTableItem
+                lineItems.Add(new PaintLinesTableItem
                 {
                     ID = (int)line.Id,
                     Name = line.Name,
@@ -64,7 +64,7 @@ namespace DravaRo.Client.Views.Modal
                 });
             }
 
-            var paintlineBrandAndLine = new SelectBrandAndLine(Table, listRecent);
+            var paintlineBrandAndLine = new SelectBrandAndLine(Table, lineItems);
             paintlineBrandAndLine.vm.Title = LocalResourcesManager.Instance.GetString ("PleaseSelectALine");
 
             // The same Brands collection is handed to the next page, so picks made there show up

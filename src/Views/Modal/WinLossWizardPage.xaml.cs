@@ -21,8 +21,8 @@ namespace DravaRo.Client.Views.Modal
             // When any manufacturer row is present, manufacturers take the brand template and all
             // other rows, brands included, the line template; otherwise brands take the brand
             // template.
-            var hasBrand = collection.Any(i => i.Type == ModalLineSelectorType.Manufacturer);
-            if (hasBrand)
+            var hasManufacturer = collection.Any(i => i.Type == ModalLineSelectorType.Manufacturer);
+            if (hasManufacturer)
             {
                 return itemSelected.Type == ModalLineSelectorType.Manufacturer ? BrandTemplate : LineTemplate;
             }
