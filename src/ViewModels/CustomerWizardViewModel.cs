@@ -515,8 +515,8 @@ namespace DravaRo.Client.ViewModels
                         // With an empty stack there is no page to insert before, so the method
                         // leaves with the form still disabled and busy.
                         if (navigationStackSize < 1) return false;
-                        var previousPage = Navigation.NavigationStack[navigationStackSize - 1];
-                        Navigation.InsertPageBefore(new DravaRo.Client.Views.CustomerDetailsPage(saveResponse.CustomerId.Value), previousPage);
+                        var topPage = Navigation.NavigationStack[navigationStackSize - 1];
+                        Navigation.InsertPageBefore(new DravaRo.Client.Views.CustomerDetailsPage(saveResponse.CustomerId.Value), topPage);
                         await Navigation.PopAsync();
                     }
                     else //CustomerId null

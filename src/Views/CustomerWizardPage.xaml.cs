@@ -39,14 +39,14 @@ namespace DravaRo.Client.Views
             }
             // Subscriptions are made on every appearance and removed in OnDisappearing, so one
             // handler at most is live while the page is shown.
-            MessagingCenter.Subscribe<DropdownItem>(this, "CollisionTerritorySelected", async (obj) => {
+            MessagingCenter.Subscribe<DropdownItem>(this, "CollisionTerritorySelected", async (territory) => {
                 // Distributors load only for a territory ID of 1 or more. The picker stays
                 // disabled while they load.
-                if (vm.CustomerWizardData.DistributorRequired && obj != null && (obj != null && obj.ID >= 1))
+                if (vm.CustomerWizardData.DistributorRequired && territory != null && (territory != null && territory.ID >= 1))
                 {
                     vm.Distributor.DistributorEnabled = false;
                     vm.IsBusy = true;
-                    await ((CustomerWizardViewModel)BindingContext).GetDistributorsAsync(obj.ID);
+                    await ((CustomerWizardViewModel)BindingContext).GetDistributorsAsync(territory.ID);
                     vm.IsBusy = false;
                     vm.Distributor.DistributorEnabled = true;
                 }
@@ -54,9 +54,9 @@ namespace DravaRo.Client.Views
 
             // The delay gives time for typing to settle before the duplicate count is requested.
             // Each update still starts its own request after one second.
-            MessagingCenter.Subscribe<CustomerWizardViewModel>(this, "CustomerWizardInputUpdated", async (CustomerWizardViewModel) => {
+            MessagingCenter.Subscribe<CustomerWizardViewModel>(this, "CustomerWizardInputUpdated", async (viewModel) => {
                 await Task.Delay(1000);
-                await CustomerWizardViewModel.GetDuplicatedCustomersCountAsync();
+                await viewModel.GetDuplicatedCustomersCountAsync();
             });
 
             // Form data is fetched only on first load. Returning from a pushed page keeps the
