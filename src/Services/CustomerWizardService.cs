@@ -87,11 +87,11 @@ namespace DravaRo.Client.Services
             return SendAuthenticatedRequestAsync(request, requestData.AuthToken, (SaveCustomerWizardDataResponse)null);
         }
 
-        public Task<CustomerWinLossWizardDataResponse> GetCustomerWinLossWizardDataAsync(string authToken, int customerID, int SegmentID)
+        public Task<CustomerWinLossWizardDataResponse> GetCustomerWinLossWizardDataAsync(string authToken, int customerID, int segmentID)
         {
             var endpointUrl = $"{ApiEndpoint}/API/CustomerWizard/GetCustomerWinLossWizardData";
 
-            endpointUrl += $"?SelectedCustomerID={customerID}&SelectedSegmentID={SegmentID}";
+            endpointUrl += $"?SelectedCustomerID={customerID}&SelectedSegmentID={segmentID}";
 
             var request = new HttpRequestMessage(HttpMethod.Get, new Uri(endpointUrl));
 

@@ -15,7 +15,7 @@ namespace DravaRo.Client.Services
         Task<DuplicatedCustomersResponse> GetDuplicatedCustomerCountAsync(DuplicatedCustomerRequest requestData, CancellationToken cancellationToken);
         Task<SaveCustomerWizardDataResponse> SubmitCustomerWizardDataAsync(SaveCustomerWizardData requestData);
         Task<SaveCustomerWizardDataResponse> SubmitCustomerWinLossWizardDataAsync(SaveCustomerWonLossWizardData requestData);
-        Task<CustomerWinLossWizardDataResponse> GetCustomerWinLossWizardDataAsync(string authToken, int customerID, int SegmentID);
+        Task<CustomerWinLossWizardDataResponse> GetCustomerWinLossWizardDataAsync(string authToken, int customerID, int segmentID);
         Task<bool> IsValidValueAddedTaxFormatAsync(string authToken, string vatID);
     }
 }

@@ -236,12 +236,12 @@ namespace DravaRo.Client.ViewModels
             // When the server has no earlier date, the preselected date is yesterday.
             PreSelectedDate = data.WinLossDate ?? DateTime.Today.AddDays(-1);
 
-            foreach (var Manufacturer in data.WonFromLossToPaintLines.Manufacturers)
+            foreach (var manufacturer in data.WonFromLossToPaintLines.Manufacturers)
             {
                 Manufacturers.Add(new DropdownItem()
                 {
-                    ID = Manufacturer.Id,
-                    Name = Manufacturer.Name
+                    ID = manufacturer.Id,
+                    Name = manufacturer.Name
                 });
             }
 
@@ -388,12 +388,12 @@ namespace DravaRo.Client.ViewModels
             PaintLinesTable = new PaintLinesTable(Navigation, data);
 
             Relationships = new ObservableRangeCollection<SwitchItem>();
-            foreach (var Relationship in data.Relationships)
+            foreach (var relationship in data.Relationships)
             {
                 Relationships.Add(new SwitchItem()
                 {
-                    ID = Relationship.CustomerRelationshipId ?? -1,
-                    Name = $"{Relationship.RelationshipCustomer.CustomerName} ({Relationship.RelationshipCustomer.CustomerId})",
+                    ID = relationship.CustomerRelationshipId ?? -1,
+                    Name = $"{relationship.RelationshipCustomer.CustomerName} ({relationship.RelationshipCustomer.CustomerId})",
                     Enabled = true,
                     IsVisible = true,
                     Selected = true
@@ -435,13 +435,13 @@ namespace DravaRo.Client.ViewModels
         /// </summary>
         internal void SetRelationshipsTable(Grid relationshipCustomers)
         {
-            var row_index = 0;
+            var rowIndex = 0;
 
-            foreach (var Relationship in Relationships)
+            foreach (var relationship in Relationships)
             {
                 var lblRelationship = new Label
                 {
-                    Text = Relationship.Name,
+                    Text = relationship.Name,
                     VerticalTextAlignment = TextAlignment.Center,
                     HorizontalTextAlignment = TextAlignment.Start
                 };
@@ -449,22 +449,22 @@ namespace DravaRo.Client.ViewModels
                 lblRelationship.FontSize = 16;
                 lblRelationship.Margin = new Thickness(0, 0, 0, 0);
                 Grid.SetColumn(lblRelationship, 0);
-                Grid.SetRow(lblRelationship, row_index);
+                Grid.SetRow(lblRelationship, rowIndex);
 
-                var Switch = new Xamarin.Forms.Switch
+                var relationshipSwitch = new Xamarin.Forms.Switch
                 {
-                    BindingContext = Relationship,
+                    BindingContext = relationship,
                     HorizontalOptions = LayoutOptions.End,
                     Margin = new Thickness(0, 0, 20, 0),
-                    IsEnabled = Relationship.Enabled
+                    IsEnabled = relationship.Enabled
                 };
-                Grid.SetColumn(Switch, 1);
-                Grid.SetRow(Switch, row_index++);
+                Grid.SetColumn(relationshipSwitch, 1);
+                Grid.SetRow(relationshipSwitch, rowIndex++);
 
-                Switch.SetBinding(Xamarin.Forms.Switch.IsToggledProperty, "Selected", BindingMode.TwoWay);
+                relationshipSwitch.SetBinding(Xamarin.Forms.Switch.IsToggledProperty, "Selected", BindingMode.TwoWay);
 
                 relationshipCustomers.Children.Add(lblRelationship);
-                relationshipCustomers.Children.Add(Switch);
+                relationshipCustomers.Children.Add(relationshipSwitch);
             }
         }
 

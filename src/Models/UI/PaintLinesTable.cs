@@ -489,7 +489,7 @@ namespace DravaRo.Client.Models.UI
                     };
                     lineLabel.SetBinding(Label.TextProperty, new Binding("Name", BindingMode.Default, null, null, null, line));
 
-                    var _switch = new Switch
+                    var lineSwitch = new Switch
                     {
                         VerticalOptions = LayoutOptions.CenterAndExpand
                     };
@@ -507,14 +507,14 @@ namespace DravaRo.Client.Models.UI
                     };
                     // The path goes through line.Enabled, so the toggle and the lock follow the
                     // line's own switch item.
-                    _switch.SetBinding(Switch.IsToggledProperty,
+                    lineSwitch.SetBinding(Switch.IsToggledProperty,
                         new Binding("Enabled.Selected", BindingMode.Default, null, null, null, line));
-                    _switch.SetBinding(VisualElement.IsEnabledProperty,
+                    lineSwitch.SetBinding(VisualElement.IsEnabledProperty,
                         new Binding("Enabled.Enabled", BindingMode.Default, null, null, null, line));
 
                     grid.Children.Add(lineLabel, 1, row);
 
-                    grid.Children.Add(_switch, 2, row);
+                    grid.Children.Add(lineSwitch, 2, row);
 
                     row++;
                 }

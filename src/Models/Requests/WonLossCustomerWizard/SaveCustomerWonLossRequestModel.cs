@@ -29,8 +29,8 @@ namespace DravaRo.Client.Models.Requests.WonLossCustomerWizard
 
             // Brands and lines the customer already had, used below to tell existing rows from new
             // ones in the table.
-            var CustomerBrands = winLossWizardViewModel.data.CustomerPaintLines.Brands;
-            var CustomerLines = winLossWizardViewModel.data.CustomerPaintLines.Lines;
+            var customerBrands = winLossWizardViewModel.data.CustomerPaintLines.Brands;
+            var customerLines = winLossWizardViewModel.data.CustomerPaintLines.Lines;
 
             CustomerWizardWinLossType = (int)winLossWizardViewModel.data.WinLossType.Value;
             // First throws if no status matches the picked record status, so the status list must
@@ -130,11 +130,11 @@ namespace DravaRo.Client.Models.Requests.WonLossCustomerWizard
                 var paintBrand = new PaintBrand();
 
                 // Known brands are sent with a null Id, new ones with -1.
-                if (CustomerBrands.Any(b=>b.Id ==tableBrand.ID))
+                if (customerBrands.Any(b=>b.Id ==tableBrand.ID))
 				{
                     paintBrand.Id = null;
                     
-					if (CustomerBrands.First(b => b.Id == tableBrand.ID).Percentage == tableBrand.Percentage)
+					if (customerBrands.First(b => b.Id == tableBrand.ID).Percentage == tableBrand.Percentage)
 					{
 						paintBrand.Action = (int) EntityAction.NoAction; //if nothing changed
 					}
@@ -171,7 +171,7 @@ namespace DravaRo.Client.Models.Requests.WonLossCustomerWizard
 				{	
 					var customerPaintLine = new CustomerPaintLine();
 
-                    var line = CustomerLines.FirstOrDefault(l => l.Id == tableLine.ID);
+                    var line = customerLines.FirstOrDefault(l => l.Id == tableLine.ID);
 
                     if (line != null)
 					{
@@ -181,7 +181,7 @@ namespace DravaRo.Client.Models.Requests.WonLossCustomerWizard
 
                         // This uses First and so assumes the line's brand is among the customer's
                         // brands; a saved line under an unsaved brand throws here.
-                        if (CustomerBrands.First(b => b.Id == tableBrand.ID).Percentage == tableBrand.Percentage)
+                        if (customerBrands.First(b => b.Id == tableBrand.ID).Percentage == tableBrand.Percentage)
 						{
 							customerPaintLine.Action = (int)EntityAction.NoAction; //if nothing changed
 						}
