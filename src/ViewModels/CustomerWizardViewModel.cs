@@ -250,7 +250,7 @@ namespace DravaRo.Client.ViewModels
 
             // Only changes raised with PropertyChangingWithOldValueArgs<string> carry old and new
             // values; other change events on these fields are ignored.
-            var args = (object)e as PropertyChangingWithOldValueArgs<string>;
+            var args = e as PropertyChangingWithOldValueArgs<string>;
             if (args == null) return;
 
             // Checks as there won't be any customer to search if null or empty.
@@ -276,7 +276,7 @@ namespace DravaRo.Client.ViewModels
                e.PropertyName != "SelectedItem" &&
                e.PropertyName != "IsValid") return;
 
-            var args = (object)e as PropertyChangingWithOldValueArgs<DropdownItem>;
+            var args = e as PropertyChangingWithOldValueArgs<DropdownItem>;
             if (args == null) return;
 
             // Only continues when a real item is selected.

@@ -194,7 +194,7 @@ namespace DravaRo.Client.Views
                 vm.Validate();
             };
 
-            var grid = new Xamarin.Forms.Grid
+            return new Xamarin.Forms.Grid
             {
                 Margin = new Thickness(0,10),
                 ColumnDefinitions = new ColumnDefinitionCollection
@@ -204,8 +204,6 @@ namespace DravaRo.Client.Views
                 },
                 Children = { title, switchControl }
             };
-
-            return grid;
         }
     }
 }

@@ -21,8 +21,7 @@ namespace DravaRo.Client.Models.Requests.CustomerWizard
         /// </summary>
         public SalesArea(int structure)
         {
-            var area = new Structure() { SalesStructureTypeId = structure };
-            Structure = area;
+            Structure = new Structure() { SalesStructureTypeId = structure };
         }
 
         public Structure Structure { get; set; }
