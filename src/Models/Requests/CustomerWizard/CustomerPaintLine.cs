@@ -1,4 +1,5 @@
 using System;
+using DravaRo.Client.Models.Requests.WonLossCustomerWizard;
 
 namespace DravaRo.Client.Models.Requests.CustomerWizard
 {
@@ -10,7 +11,7 @@ namespace DravaRo.Client.Models.Requests.CustomerWizard
     {
         public long Id = -1;
         public long ActivationReasonId = 9575;
-        public long Action = 2;
+        public long Action = (long)EntityAction.Created;
         public long WizardId = -1;
         public long WizardBatchId = -1;
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DravaRo.Client.Models.Requests.WonLossCustomerWizard;
 using DravaRo.Client.Models.Responses.CustomerWizard;
 using DravaRo.Client.Validations;
 
@@ -204,7 +205,7 @@ namespace DravaRo.Client.Models.Requests.CustomerWizard
 		/// <summary>
 		/// Action 2 is sent on every new address, contact, communication method and brand row.
 		/// </summary>
-		public long Action = 2;
+		public long Action = (long)EntityAction.Created;
 		public long WizardId = -1;
 
 		public string Line1 { get; set; }
@@ -219,7 +220,7 @@ namespace DravaRo.Client.Models.Requests.CustomerWizard
 	{
 		public long JobTitleId = 1;
 		public bool PrimaryContact = true;
-		public long Action = 2;
+		public long Action = (long)EntityAction.Created;
 		public long WizardId = -1;
 
 		public string FirstName { get; set; }
@@ -231,7 +232,7 @@ namespace DravaRo.Client.Models.Requests.CustomerWizard
 	public class CommunicationMethod
 	{
 		public long CustomerId = -1;
-		public long Action = 2;
+		public long Action = (long)EntityAction.Created;
 		public long WizardId = -1;
 
 		public CommunicationMethod(int comID, string value)
@@ -257,7 +258,7 @@ namespace DravaRo.Client.Models.Requests.CustomerWizard
 		/// A new customer's single brand is always sent as 100 percent.
 		/// </summary>
 		public long PaintBrandPercentage = 100;
-		public long Action = 2;
+		public long Action = (long)EntityAction.Created;
 		public long WizardId = -1;
 		public long WizardBatchId = -1;
 		public PaintManufacturer PaintManufacturer { get; set; }

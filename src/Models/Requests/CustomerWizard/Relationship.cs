@@ -1,4 +1,5 @@
 using System;
+using DravaRo.Client.Models.Requests.WonLossCustomerWizard;
 
 namespace DravaRo.Client.Models.Requests.CustomerWizard
 {
@@ -14,7 +15,7 @@ namespace DravaRo.Client.Models.Requests.CustomerWizard
         public long RelationshipStatusId = 1;
         public long RelationshipPercentage = 100;
         public long ReasonId = 11839;
-        public long Action = 2;
+        public long Action = (long)EntityAction.Created;
         public long WizardId = -1;
         /// <summary>
         /// Builds the nested customer reference from the given id and stamps the win date.

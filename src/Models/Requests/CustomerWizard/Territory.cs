@@ -1,4 +1,5 @@
 using System;
+using DravaRo.Client.Models.Requests.WonLossCustomerWizard;
 
 namespace DravaRo.Client.Models.Requests.CustomerWizard
 {
@@ -8,7 +9,7 @@ namespace DravaRo.Client.Models.Requests.CustomerWizard
     public class Territory
     {
         public long SalesKey { get; set; }
-        public long Action = 2;
+        public long Action = (long)EntityAction.Created;
         public long WizardId = -1;
         public SalesArea SalesArea { get; set; }
     }
