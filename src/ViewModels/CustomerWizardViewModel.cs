@@ -250,7 +250,7 @@ namespace DravaRo.Client.ViewModels
 
             // Only changes raised with PropertyChangingWithOldValueArgs<string> carry old and new
             // values; other change events on these fields are ignored.
-            var args = (object)e as PropertyChangingWithOldValueArgs<string>;
+            var args = e as PropertyChangingWithOldValueArgs<string>;
             if (args == null) return;
 
             // Checks as there won't be any customer to search if null or empty.
@@ -276,7 +276,7 @@ namespace DravaRo.Client.ViewModels
                e.PropertyName != "SelectedItem" &&
                e.PropertyName != "IsValid") return;
 
-            var args = (object)e as PropertyChangingWithOldValueArgs<DropdownItem>;
+            var args = e as PropertyChangingWithOldValueArgs<DropdownItem>;
             if (args == null) return;
 
             // Only continues when a real item is selected.
@@ -304,7 +304,7 @@ namespace DravaRo.Client.ViewModels
         {
             // This assumes the service returns a non-null result; Populate and DistributorRequired
             // are read from it without a check.
-            CustomerWizardData = await _customerWizardService.GetCustomerWizardBaseData(AuthToken);
+            CustomerWizardData = await _customerWizardService.GetCustomerWizardBaseDataAsync(AuthToken);
 
             Demographics.Populate(CustomerWizardData);
             Addresses.Populate(CustomerWizardData);
@@ -321,12 +321,12 @@ namespace DravaRo.Client.ViewModels
             return true;
         }
 
-        public async Task<bool> GetDistributorsAsync(long collistionTerritoryID)
+        public async Task<bool> GetDistributorsAsync(long collisionTerritoryID)
         {
             // The distributor picker stays disabled until a response arrives. On a null response
             // it is left disabled and holds only the empty item.
             Distributor.DistributorEnabled = false;
-            var response = await _customerWizardService.GetDistributorsByTerritory(AuthToken, collistionTerritoryID);
+            var response = await _customerWizardService.GetDistributorsByTerritoryAsync(AuthToken, collisionTerritoryID);
             if (response == null) { Distributor.DistributorPicker.Items.Clear(); Distributor.DistributorPicker.Items.Add(DropdownItem.EmptyItem); return false; }
             Distributor.DistributorPicker.Items.Clear();
             Distributor.Populate(response);
@@ -387,8 +387,8 @@ namespace DravaRo.Client.ViewModels
         public ICommand SendCommand
         {
             // Each read of SendCommand builds a new Command, and nothing stops a second tap from
-            // calling Send again before the first call finishes.
-            get { return new Command(async () => await Send()); }
+            // calling SendAsync again before the first call finishes.
+            get { return new Command(async () => await SendAsync()); }
         }
 
         public bool Validate()
@@ -411,7 +411,7 @@ namespace DravaRo.Client.ViewModels
                 Distributor.Validate();
         }
 
-        private async Task<bool> VatCheck()
+        private async Task<bool> VatCheckAsync()
         {
             // VAT format is checked only when the field is visible and not empty; otherwise the
             // check counts as passed without calling the server.
@@ -419,10 +419,10 @@ namespace DravaRo.Client.ViewModels
                 return true;
             if (ExtendedData.ValueAddedTaxID.Value == null || string.IsNullOrEmpty(ExtendedData.ValueAddedTaxID.Value))
                 return true;
-            return await _customerWizardService.IsValidValueAddedTaxFormat(AuthToken, ExtendedData.ValueAddedTaxID.Value);
+            return await _customerWizardService.IsValidValueAddedTaxFormatAsync(AuthToken, ExtendedData.ValueAddedTaxID.Value);
         }
 
-        public async Task<bool> Send()
+        public async Task<bool> SendAsync()
         {
             // Both checks must pass: Validate() runs the per-section rules, while IsValid is a
             // separate flag set from outside this class and only read here.
@@ -434,7 +434,7 @@ namespace DravaRo.Client.ViewModels
             IsBusy = true;
 
             // On a VAT failure the form is unlocked again so the user can correct the value.
-            if (!await VatCheck())
+            if (!await VatCheckAsync())
             {
                 IsFormEnabled = true;
                 IsBusy = false;
@@ -449,7 +449,7 @@ namespace DravaRo.Client.ViewModels
             try
             {
                 // NOTE: The body of the request does not have the `AuthToken` as a member of the object.
-                saveResponse = await _customerWizardService.SubmitCustomerWizardData(saveRequest);
+                saveResponse = await _customerWizardService.SubmitCustomerWizardDataAsync(saveRequest);
             }
             catch (HttpRequestException requestException)
             {
@@ -515,8 +515,8 @@ namespace DravaRo.Client.ViewModels
                         // With an empty stack there is no page to insert before, so the method
                         // leaves with the form still disabled and busy.
                         if (navigationStackSize < 1) return false;
-                        var previousPage = Navigation.NavigationStack[navigationStackSize - 1];
-                        Navigation.InsertPageBefore(new DravaRo.Client.Views.CustomerDetailsPage(saveResponse.CustomerId.Value), previousPage);
+                        var topPage = Navigation.NavigationStack[navigationStackSize - 1];
+                        Navigation.InsertPageBefore(new DravaRo.Client.Views.CustomerDetailsPage(saveResponse.CustomerId.Value), topPage);
                         await Navigation.PopAsync();
                     }
                     else //CustomerId null
@@ -608,7 +608,7 @@ namespace DravaRo.Client.ViewModels
             DuplicatedCustomersResponse duplicatedResponse = null;
             try
             {
-                duplicatedResponse       = await _customerWizardService.GetDuplicatedCustomerCount(duplicatedCustomer, _cancellationSource.Token);
+                duplicatedResponse       = await _customerWizardService.GetDuplicatedCustomerCountAsync(duplicatedCustomer, _cancellationSource.Token);
             }
             catch (Exception e)
             {

@@ -22,8 +22,8 @@ using Xamarin.Forms;
 namespace DravaRo.Client.ViewModels
 {
     /// <summary>
-    /// Screen model for recording that a customer was won from, or lost to, a competitor. GetData
-    /// must finish before the pickers, the paint lines table or Send are used, because they are all
+    /// Screen model for recording that a customer was won from, or lost to, a competitor. GetDataAsync
+    /// must finish before the pickers, the paint lines table or SendAsync are used, because they are all
     /// built from the loaded data.
     /// </summary>
     public class WinLossWizardViewModel : ViewModelBase
@@ -156,7 +156,7 @@ namespace DravaRo.Client.ViewModels
             set => SetProperty(ref _paintLinesTable, value);
         }
 
-        public ICommand SendCommand => new Xamarin.Forms.Command(async () => await Send());
+        public ICommand SendCommand => new Xamarin.Forms.Command(async () => await SendAsync());
 
         private List<long> OtherReasonIDs => new List<long>
         {
@@ -213,11 +213,11 @@ namespace DravaRo.Client.ViewModels
         /// Validation rules come after the defaults so the first Validate checks the pre-filled
         /// values.
         /// </summary>
-        public async Task<bool> GetData()
+        public async Task<bool> GetDataAsync()
         {
             ExtendedData = new CustomerWizard.ExtendedData();
-            data = await _customerWizardService.GetCustomerWinLossWizardData(AuthToken, CustomerID, SelectedSegmentID);
-            distributorsData = await _customerWizardService.GetDistributorsByCustomer(AuthToken, CustomerID);
+            data = await _customerWizardService.GetCustomerWinLossWizardDataAsync(AuthToken, CustomerID, SelectedSegmentID);
+            distributorsData = await _customerWizardService.GetDistributorsByCustomerAsync(AuthToken, CustomerID);
             // A WinLossType of 1 means Win; any other value is treated as Loss.
             IsWinForm = data.WinLossType == 1;
             SetData();
@@ -236,12 +236,12 @@ namespace DravaRo.Client.ViewModels
             // When the server has no earlier date, the preselected date is yesterday.
             PreSelectedDate = data.WinLossDate ?? DateTime.Today.AddDays(-1);
 
-            foreach (var Manufacturer in data.WonFromLossToPaintLines.Manufacturers)
+            foreach (var manufacturer in data.WonFromLossToPaintLines.Manufacturers)
             {
                 Manufacturers.Add(new DropdownItem()
                 {
-                    ID = Manufacturer.Id,
-                    Name = Manufacturer.Name
+                    ID = manufacturer.Id,
+                    Name = manufacturer.Name
                 });
             }
 
@@ -388,12 +388,12 @@ namespace DravaRo.Client.ViewModels
             PaintLinesTable = new PaintLinesTable(Navigation, data);
 
             Relationships = new ObservableRangeCollection<SwitchItem>();
-            foreach (var Relationship in data.Relationships)
+            foreach (var relationship in data.Relationships)
             {
                 Relationships.Add(new SwitchItem()
                 {
-                    ID = Relationship.CustomerRelationshipId ?? -1,
-                    Name = $"{Relationship.RelationshipCustomer.CustomerName} ({Relationship.RelationshipCustomer.CustomerId})",
+                    ID = relationship.CustomerRelationshipId ?? -1,
+                    Name = $"{relationship.RelationshipCustomer.CustomerName} ({relationship.RelationshipCustomer.CustomerId})",
                     Enabled = true,
                     IsVisible = true,
                     Selected = true
@@ -431,17 +431,17 @@ namespace DravaRo.Client.ViewModels
         /// <summary>
         /// Builds a two-column grid with one row per relationship: the name on the left and a
         /// switch on the right. The switch is bound two-way to Selected, so toggling it changes the
-        /// SwitchItem that Send reads.
+        /// SwitchItem that SendAsync reads.
         /// </summary>
         internal void SetRelationshipsTable(Grid relationshipCustomers)
         {
-            var row_index = 0;
+            var rowIndex = 0;
 
-            foreach (var Relationship in Relationships)
+            foreach (var relationship in Relationships)
             {
                 var lblRelationship = new Label
                 {
-                    Text = Relationship.Name,
+                    Text = relationship.Name,
                     VerticalTextAlignment = TextAlignment.Center,
                     HorizontalTextAlignment = TextAlignment.Start
                 };
@@ -449,22 +449,22 @@ namespace DravaRo.Client.ViewModels
                 lblRelationship.FontSize = 16;
                 lblRelationship.Margin = new Thickness(0, 0, 0, 0);
                 Grid.SetColumn(lblRelationship, 0);
-                Grid.SetRow(lblRelationship, row_index);
+                Grid.SetRow(lblRelationship, rowIndex);
 
-                var Switch = new Xamarin.Forms.Switch
+                var relationshipSwitch = new Xamarin.Forms.Switch
                 {
-                    BindingContext = Relationship,
+                    BindingContext = relationship,
                     HorizontalOptions = LayoutOptions.End,
                     Margin = new Thickness(0, 0, 20, 0),
-                    IsEnabled = Relationship.Enabled
+                    IsEnabled = relationship.Enabled
                 };
-                Grid.SetColumn(Switch, 1);
-                Grid.SetRow(Switch, row_index++);
+                Grid.SetColumn(relationshipSwitch, 1);
+                Grid.SetRow(relationshipSwitch, rowIndex++);
 
-                Switch.SetBinding(Xamarin.Forms.Switch.IsToggledProperty, "Selected", BindingMode.TwoWay);
+                relationshipSwitch.SetBinding(Xamarin.Forms.Switch.IsToggledProperty, "Selected", BindingMode.TwoWay);
 
                 relationshipCustomers.Children.Add(lblRelationship);
-                relationshipCustomers.Children.Add(Switch);
+                relationshipCustomers.Children.Add(relationshipSwitch);
             }
         }
 
@@ -548,9 +548,9 @@ namespace DravaRo.Client.ViewModels
             // the brand never lists the same ID twice.
             if (brandToBeAddedTo.Lines.Any(l => l.ID == line.Id))
             {
-                var pointOfAddition = brandToBeAddedTo.Lines.First(l => l.ID == line.Id);
-                _tableLineOnHold = pointOfAddition;
-                brandToBeAddedTo.Lines.Remove(pointOfAddition);
+                var existingLine = brandToBeAddedTo.Lines.First(l => l.ID == line.Id);
+                _tableLineOnHold = existingLine;
+                brandToBeAddedTo.Lines.Remove(existingLine);
             }
 
             brandToBeAddedTo.Lines.Add(new PaintLinesLine()
@@ -754,7 +754,7 @@ namespace DravaRo.Client.ViewModels
         /// Returns false without sending when any check fails. The form stays disabled after the
         /// call; only IsBusy is reset, by the finally block.
         /// </summary>
-        public async Task<bool> Send()
+        public async Task<bool> SendAsync()
         {
 
             Validate();
@@ -776,7 +776,7 @@ namespace DravaRo.Client.ViewModels
 
             try
             {
-                saveResponse = await _customerWizardService.SubmitCustomerWinLossWizardData(request);
+                saveResponse = await _customerWizardService.SubmitCustomerWinLossWizardDataAsync(request);
             }
             catch (HttpRequestException hre)
             {

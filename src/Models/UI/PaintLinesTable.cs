@@ -489,7 +489,7 @@ namespace DravaRo.Client.Models.UI
                     };
                     lineLabel.SetBinding(Label.TextProperty, new Binding("Name", BindingMode.Default, null, null, null, line));
 
-                    var _switch = new Switch
+                    var lineSwitch = new Switch
                     {
                         VerticalOptions = LayoutOptions.CenterAndExpand
                     };
@@ -507,19 +507,19 @@ namespace DravaRo.Client.Models.UI
                     };
                     // The path goes through line.Enabled, so the toggle and the lock follow the
                     // line's own switch item.
-                    _switch.SetBinding(Switch.IsToggledProperty,
+                    lineSwitch.SetBinding(Switch.IsToggledProperty,
                         new Binding("Enabled.Selected", BindingMode.Default, null, null, null, line));
-                    _switch.SetBinding(VisualElement.IsEnabledProperty,
+                    lineSwitch.SetBinding(VisualElement.IsEnabledProperty,
                         new Binding("Enabled.Enabled", BindingMode.Default, null, null, null, line));
 
                     grid.Children.Add(lineLabel, 1, row);
 
-                    grid.Children.Add(_switch, 2, row);
+                    grid.Children.Add(lineSwitch, 2, row);
 
                     row++;
                 }
 
-                var addLine = new BoxView
+                var separator = new BoxView
                 {
                     BackgroundColor = Color.DarkGray,
                     HeightRequest = 2,
@@ -572,7 +572,7 @@ namespace DravaRo.Client.Models.UI
                     Navigation.PushAsync(view);
                 };
                 saveLabel.GestureRecognizers.Add(saveTap);
-                grid.Children.Add(addLine, 0, row);
+                grid.Children.Add(separator, 0, row);
                 Grid.SetColumnSpan(grid.Children[grid.Children.Count - 1], 3);
                 // The separator and the add-line label share one row and span all three columns,
                 // with the separator drawn at its bottom edge.
